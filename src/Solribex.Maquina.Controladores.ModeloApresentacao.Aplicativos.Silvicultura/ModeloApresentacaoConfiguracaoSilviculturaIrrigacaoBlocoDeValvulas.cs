@@ -1,0 +1,21 @@
+using System.Threading;
+using Solribex.Framework.Aplicacao.Messaging;
+using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
+using Solribex.Maquina.Controladores.ModeloAplicacao.Silvicultura;
+using Solribex.Maquina.Mensagens.ModuloCapacidade.ConfiguracaoAplicativos.Dados;
+using Solribex.Presentation.View;
+
+namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura
+{
+	public class ModeloApresentacaoConfiguracaoSilviculturaIrrigacaoBlocoDeValvulas : ModeloApresentacaoConfiguracaoSilvicultura
+	{
+		public ModeloApresentacaoConfiguracaoSilviculturaIrrigacaoBlocoDeValvulas(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizationContext, NavigationController navigationController, MonitorDispositivos monitorDispositivos, ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas modeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas) : base(bus, messageDialog, synchronizationContext, navigationController, monitorDispositivos, modeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas)
+		{
+			ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas = modeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas;
+		}
+
+		public ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas { get; }
+
+		protected override IdentidadeConfiguracaoAplicativo IdentidadeConfiguracaoAplicativo => new(IdentidadeAplicativo, 5);
+	}
+}

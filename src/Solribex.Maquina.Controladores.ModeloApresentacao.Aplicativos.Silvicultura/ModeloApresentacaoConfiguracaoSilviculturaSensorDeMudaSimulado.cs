@@ -1,0 +1,20 @@
+using System.Threading;
+using Solribex.Framework.Aplicacao.Messaging;
+using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
+using Solribex.Maquina.Controladores.ModeloAplicacao.Silvicultura;
+using Solribex.Maquina.Mensagens.ModuloCapacidade.ConfiguracaoAplicativos.Dados;
+using Solribex.Presentation.View;
+
+namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura;
+
+public class ModeloApresentacaoConfiguracaoSilviculturaSensorDeMudaSimulado : ModeloApresentacaoConfiguracaoSilvicultura
+{
+	public ModeloApresentacaoConfiguracaoSilviculturaSensorDeMudaSimulado(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizationContext, NavigationController navigationController, MonitorDispositivos monitorDispositivos, ModeloAplicacaoControladorSilviculturaSensorDeMuda modeloAplicacaoControladorSilviculturaSensorDeMudaSimulado) : base(bus, messageDialog, synchronizationContext, navigationController, monitorDispositivos, modeloAplicacaoControladorSilviculturaSensorDeMudaSimulado)
+	{
+		ModeloAplicacaoControladorSilviculturaSensorDeMudaSimulado = modeloAplicacaoControladorSilviculturaSensorDeMudaSimulado;
+	}
+
+	public ModeloAplicacaoControladorSilviculturaSensorDeMuda ModeloAplicacaoControladorSilviculturaSensorDeMudaSimulado { get; }
+
+	protected override IdentidadeConfiguracaoAplicativo IdentidadeConfiguracaoAplicativo => new(IdentidadeAplicativo, 4);
+}
