@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Aplicativos;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Aplicativos.Dados;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Controladores.ModeloAplicacao.Silvicultura;
@@ -12,7 +11,6 @@ using Solribex.Maquina.Mensagens.ModuloCapacidade.Aplicativos.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDoDispositivo.Dados;
 using Solribex.Mathematics.Model.GeoMapping;
 using Solribex.Presentation.View;
-using Solribex.Presentation.View.UseCase.ViewModel;
 
 namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura
 {

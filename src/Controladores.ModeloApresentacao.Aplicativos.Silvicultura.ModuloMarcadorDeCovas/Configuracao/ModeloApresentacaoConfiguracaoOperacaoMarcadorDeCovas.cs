@@ -37,6 +37,7 @@ public class ModeloApresentacaoConfiguracaoOperacaoMarcadorDeCovas : Presentatio
    public ModeloApresentacaoConfiguracaoOperacaoMarcadorDeCovas(ModeloAplicacaoControladorSilviculturaMarcadorDeCovas modeloAplicacaoControladorSilviculturaMarcadorDeCovas)
    {
       ModeloAplicacaoControladorSilviculturaMarcadorDeCovas = modeloAplicacaoControladorSilviculturaMarcadorDeCovas;
+      ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.PropertyChanged += EventoInformacaoGpsOnPropertyChanged;
    }
    protected override Task OnRunStarting(Void input)
    {

@@ -18,10 +18,6 @@ using Embarcado.Componentes.Mensagens.ModuloPosicao.IrrigadoresDeMuda.Dados;
 using Embarcado.Componentes.Mensagens.ModuloSimulado;
 using Embarcado.Componentes.Mensagens.ModuloSimulado.ModuloBasico;
 using Embarcado.Componentes.Mensagens.ModuloSimulado.ModuloPosicao;
-using Framework.Aplicacao.Threading.Tasks;
-using Framework.Modelo.Mensagens.File.Tables;
-using Framework.Modelo.Mensagens.File.Tables.IO;
-using Framework.Modelo.Mensagens.Path;
 using Infraestrutura.Dependency;
 using Mensagens;
 using Maquina.Mensagens.ModuloOperacao.SessoesDoDispositivo.Dados;
@@ -37,7 +33,7 @@ public class ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas : ModeloApre
     private DispositivoControlando<ParametroTipoAplicacaoSilvicultura> dispositivoControlando;
 
     /// <exclude/>
-    public ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizationContext, NavigationController navigationController, DispositivosTrabalhandoPorAplicacao.MonitorDispositivos monitorDispositivos, ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas modeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas, InicializacaoDados.SelecaoTipoSensorPosicao selecaoTipoSensorPosicao) : base(bus, messageDialog, synchronizationContext, navigationController, monitorDispositivos, modeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas)
+    public ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizationContext, NavigationController navigationController, Mensagens.DispositivosTrabalhandoPorAplicacao.MonitorDispositivos monitorDispositivos, ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas modeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas, InicializacaoDados.SelecaoTipoSensorPosicao selecaoTipoSensorPosicao) : base(bus, messageDialog, synchronizationContext, navigationController, monitorDispositivos, modeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas)
     {
         this.selecaoTipoSensorPosicao = selecaoTipoSensorPosicao;
     }

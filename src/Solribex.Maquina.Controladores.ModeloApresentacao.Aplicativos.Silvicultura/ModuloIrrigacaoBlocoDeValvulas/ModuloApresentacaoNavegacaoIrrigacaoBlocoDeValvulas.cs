@@ -15,7 +15,6 @@ using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.Indicadores;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.Sensores;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.ModuloIrrigacaoBlocoDeValvulas.Configuracao;
-using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.ModuloIrrigacaoBlocoDeValvulas.Configuracoes;
 using Solribex.Maquina.Controladores.ModeloAplicacao;
 using Solribex.Maquina.Controladores.ModeloAplicacao.Silvicultura;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
@@ -23,14 +22,13 @@ using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloPosicao.Irrigadores
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloPosicao.IrrigadoresDeMuda.Eventos;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloPosicao.SensoresDigitaisDePosicao.Dados;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado;
-using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.FabricaIdentidadeComponente;
+using FabricaIdentidadeComponenteSimulado = Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.FabricaIdentidadeComponente;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.ModuloPosicao;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.TrabalhosPorAplicacao;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.TrabalhosPorAplicacao.Dados;
-using Solribex.Mathematics.Model.Dimensions.Geometry;
 using Solribex.Mathematics.Model.Dimensions.Length;
-using Solribex.Mathematics.Model.Dimensions.PlaneAngle.ArcDegree;
+using static Solribex.Mathematics.Model.Dimensions.PlaneAngle.ArcDegree;
 using Solribex.Mathematics.Model.Drawing;
 using Solribex.Mathematics.Model.GeoMapping;
 using Solribex.Mathematics.Model.Geographic;
@@ -77,6 +75,7 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
         statusSensorDigitalDePosicao = new StatusSensorDigitalDePosicao();
         ComandoConfigurar = new SynchronizedCommand(TaskConfigurar);
         ComandoSimularEletronica = new SynchronizedCommand(SimularEletronica);
+        ComandoMarcarPonto = new SynchronizedCommand(TaskComandoMarcarPonto);
         disposable = new DisposableContainer();
         NumSecoes = [];
 
@@ -111,6 +110,7 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
     }
     
     public Bus Bus { get; }
+    public ICommand ComandoMarcarPonto { get; }
     public ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas { get; }
 
     public MonitorDispositivos? MonitorDispositivos

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.Apontamento;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.InicializacaoDados;
 using Solribex.Maquina.Controladores.ModeloAplicacao.Silvicultura;
 using Solribex.Presentation.View;

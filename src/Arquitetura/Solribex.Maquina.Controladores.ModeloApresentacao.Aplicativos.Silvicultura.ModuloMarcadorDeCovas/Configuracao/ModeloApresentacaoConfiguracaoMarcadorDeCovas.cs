@@ -35,6 +35,8 @@ public partial class ModeloApresentacaoConfiguracaoMarcadorDeCovas : Presentatio
       this.messageDialog = messageDialog;
       
       ModeloAplicacaoControladorSilviculturaMarcadorDeCovas = modeloAplicacaoControladorSilviculturaMarcadorDeCovas;
+      ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.PropertyChanged += OnModeloApresentacaoControladorPropriedadeAlterada;
+      OnModeloApresentacaoControladorPropriedadeAlterada(this, new PropertyChangedEventArgs(nameof(ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador)));
 
       ComandoVoltar = new SynchronizedCommand(FuncaoVoltar);
       ComandoSalvar = new SynchronizedCommand(FuncaoSalvar);

@@ -1,12 +1,9 @@
-using Solribex.Maquina.Apresentacao.ModeloApresentacao.Home;
-using Solribex.Maquina.Apresentacao.ModeloApresentacao.Comums;
 using Solribex.Presentation.View;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Aplicativos.Dados;
 using Solribex.Maquina.Controladores.ModeloAplicacao.Silvicultura;
 using Solribex.Presentation.View.UseCase;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.MenuInicial;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Aplicativos;
-using Solribex.Maquina.Apresentacao.RotasAplicativo;
 
 namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura;
 

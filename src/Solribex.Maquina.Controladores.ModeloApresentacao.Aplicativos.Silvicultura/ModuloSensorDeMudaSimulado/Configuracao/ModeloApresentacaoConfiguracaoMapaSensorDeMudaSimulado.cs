@@ -83,6 +83,8 @@ public class ModeloApresentacaoConfiguracaoMapaSensorDeMudaSimulado:Presentation
         MonitorDispositivos = monitorDispositivos;
         if (MonitorDispositivos != null)
         {
+            MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
+            MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged += OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
           
         }
     }

@@ -51,6 +51,7 @@ public class ModeloApresentacaoConfiguracaoOperacaoSensorDeMudaSimulado : Presen
         ModeloAplicacaoControladorSilviculturaSensorDeMuda modeloAplicacaoControladorSilviculturaSensorDeMuda)
     {
         ModeloAplicacaoControladorSilviculturaSensorDeMuda = modeloAplicacaoControladorSilviculturaSensorDeMuda;
+        ModeloAplicacaoControladorSilviculturaSensorDeMuda.PropertyChanged += EventoInformacaoGpsOnPropertyChanged;
     } 
 
     #endregion Public Constructors

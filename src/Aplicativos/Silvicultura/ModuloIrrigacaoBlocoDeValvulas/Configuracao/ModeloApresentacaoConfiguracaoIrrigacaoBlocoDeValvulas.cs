@@ -39,6 +39,8 @@ public class ModeloApresentacaoConfiguracaoIrrigacaoBlocoDeValvulas : Presentati
         NavigationController = navigationController;
         this.messageDialog = messageDialog;
         ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas = modeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas;
+        ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.PropertyChanged += OnModeloApresentacaoControladorPropriedadeAlterada;
+        OnModeloApresentacaoControladorPropriedadeAlterada(this, new PropertyChangedEventArgs(nameof(ModeloAplicacaoControlador.Controlador)));
         ComandoSalvar = new SynchronizedCommand(FuncaoSalvar, SynchronizationBehavior.Ignore, true);
         ComandoVoltar = new SynchronizedCommand(FuncaoVoltar, SynchronizationBehavior.Ignore, true);
     }
@@ -123,7 +125,6 @@ public class ModeloApresentacaoConfiguracaoIrrigacaoBlocoDeValvulas : Presentati
     {
         if (ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Identidade == null ||
             ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador == null) return;
-        ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.ComandoAlteraParametro.Execute(null);
         bool houveSalvamentoControlador = false;
         Metre oMetreXAnterior = ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Deslocamento.X;
         Metre oMetreYAnterior = ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Deslocamento.Y;
@@ -147,6 +148,7 @@ public class ModeloApresentacaoConfiguracaoIrrigacaoBlocoDeValvulas : Presentati
             }
             houveSalvamentoControlador = true;
         }
+        ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.ComandoAlteraParametro.Execute(null);
         if (oMetreXAnterior != MetreGpsAteOSensorX || oMetreYAnterior != MetreGpsAteOSensorY)
         {
             Result<DispositivoControlando<ParametroTipoAplicacaoSilvicultura>, AvisosDispositivoControlando> result2 = await RepositorioDispositivoControlandoSilvicultura.Obter(bus,

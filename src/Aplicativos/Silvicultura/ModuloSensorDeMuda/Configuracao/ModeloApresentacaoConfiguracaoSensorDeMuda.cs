@@ -43,6 +43,8 @@ public class ModeloApresentacaoConfiguracaoSensorDeMuda : PresentationModelBase<
 			SynchronizationBehavior.AutomaticMethodBoolean,
 			true);
 		ModeloAplicacaoControladorSilviculturaSensorDeMuda = modeloAplicacaoControladorSilviculturaSensorDeMuda;
+		ModeloAplicacaoControladorSilviculturaSensorDeMuda.PropertyChanged += OnModeloApresentacaoControladorPropiedadeTrocada;
+		OnModeloApresentacaoControladorPropiedadeTrocada(this, new PropertyChangedEventArgs(nameof(ModeloAplicacaoControladorSilviculturaSensorDeMuda.Controlador)));
 		ComandoSalvar = new SynchronizedCommand(
 			FuncaoSalvar,
 			SynchronizationBehavior.AutomaticMethodBoolean,

@@ -68,6 +68,8 @@ public class ModeloApresentacaoConfiguracaoMapaIrrigacaoBlocoDeValvulas
     public void SetMonitorDispositivos(MonitorDispositivos monitorDispositivos)
     {
         MonitorDispositivos = monitorDispositivos;
+        MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlteradaOnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
+        MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged += OnDispositivosTrabalhandoPorAplicacao_ColecaoAlteradaOnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
     }
 
     protected override Task OnRunStarting(Void input)

@@ -22,6 +22,7 @@ public class ModeloApresentacaoConfiguracaoOperacaoIrrigacaoBlocoDeValvulas
     {
         ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas =
             modeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas;
+        ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.PropertyChanged += EventoInformacaoGpsOnPropertyChanged;
     }
 
     public ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas

@@ -58,6 +58,8 @@ public class ModeloApresentacaoConfiguracaoMapaMarcadorDeCovas : PresentationMod
     public void SetMonitorDispositivos(MonitorDispositivos monitorDispositivos)
     {
         MonitorDispositivos = monitorDispositivos;
+        MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
+        MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged += OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
     }
 
     protected override Task OnRunStarting(Void input)

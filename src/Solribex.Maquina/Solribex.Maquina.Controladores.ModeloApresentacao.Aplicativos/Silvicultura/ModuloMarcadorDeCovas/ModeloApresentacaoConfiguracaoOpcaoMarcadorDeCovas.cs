@@ -27,6 +27,8 @@ public partial class ModeloApresentacaoConfiguracaoOpcaoMarcadorDeCovas : Presen
         this.bus = bus;
         this.messageDialog = messageDialog;
         this.ModeloAplicacaoControladorSilviculturaMarcadorDeCovas = modeloAplicacaoControladorSilviculturaMarcadorDeCovas;
+        this.ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.PropertyChanged += this.OnModeloApresentacaoControladorPropriedadeAlterada;
+        this.OnModeloApresentacaoControladorPropriedadeAlterada(this, new PropertyChangedEventArgs(nameof(this.ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador)));
         this.ComandoSalvar = new SynchronizedCommand(this.FuncaoSalvar);
     }
     public ICommand ComandoSalvar

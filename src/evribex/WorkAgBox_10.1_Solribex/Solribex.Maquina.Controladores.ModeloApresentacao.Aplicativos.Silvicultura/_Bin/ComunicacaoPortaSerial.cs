@@ -81,6 +81,9 @@ public class ComunicacaoPortaSerial
 				this.disposableContainer.Add(
 				this.Bus.RegisterEventHandler<StatusMarcadorDePosicaoAlterado>(
 				new TransientEventMessageHandler<StatusMarcadorDePosicaoAlterado>(this.TaskStatusMarcadorDePosicaoAlterado)));
+				this.disposableContainer.Add(
+				this.Bus.RegisterEventHandler<TrcControleAlterada>(
+				new TransientEventMessageHandler<TrcControleAlterada>(this.TaskTRCControleAlterado)));
 			}
 		}
 		catch (Exception)

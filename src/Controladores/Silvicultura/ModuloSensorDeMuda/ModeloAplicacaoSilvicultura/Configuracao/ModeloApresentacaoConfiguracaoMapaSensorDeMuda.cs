@@ -4,11 +4,7 @@ using Solribex.Maquina.Controladores.ModeloAplicacao.Silvicultura;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Mathematics.Model.Drawing;
 using Solribex.Mathematics.Model.Legends;
-using Solribex.Mathematics.Model.Points;
 using Solribex.Presentation.View.UseCase;
-using Solribex.Presentation.View.SettingsChart;
-using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.Entidades;
-using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.ModuloSensorDeMuda.Configuracao.ModalidadeStandard;
 
 namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.ModuloSensorDeMuda.Configuracao;
 
@@ -79,6 +75,8 @@ public class ModeloApresentacaoConfiguracaoMapaSensorDeMuda
         MonitorDispositivos = monitorDispositivos;
         if (MonitorDispositivos is not null)
         {
+            MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
+            MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged += OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
         }
     }
 

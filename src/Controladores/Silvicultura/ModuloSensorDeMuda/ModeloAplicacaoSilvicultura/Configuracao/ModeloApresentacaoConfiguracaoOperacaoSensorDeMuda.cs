@@ -3,11 +3,9 @@ using Solribex.Framework.Modelo;
 using Solribex.Maquina.Controladores.ModeloAplicacao.Silvicultura;
 using Solribex.Mathematics.Model.Dimensions;
 using Solribex.Presentation.View.UseCase;
-using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.Entidades;
 using Solribex.Maquina.Mensagens.ModuloControlador.Alarmes.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarme.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarmeResumido.Dados;
-using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarmesResumido;
 using Solribex.Maquina.Controladores.ModeloAplicacao.Silvicultura.Utils;
 
 namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.ModuloSensorDeMuda.Configuracao;
@@ -21,6 +19,7 @@ public class ModeloApresentacaoConfiguracaoOperacaoSensorDeMuda : PresentationMo
     public ModeloApresentacaoConfiguracaoOperacaoSensorDeMuda(ModeloAplicacaoControladorSilviculturaSensorDeMuda modeloAplicacaoControladorSilviculturaSensorDeMuda)
     {
         ModeloAplicacaoControladorSilviculturaSensorDeMuda = modeloAplicacaoControladorSilviculturaSensorDeMuda;
+        ModeloAplicacaoControladorSilviculturaSensorDeMuda.PropertyChanged += EventoInformacaoGpsOnPropertyChanged;
     }
 
     public ModeloAplicacaoControladorSilviculturaSensorDeMuda ModeloAplicacaoControladorSilviculturaSensorDeMuda

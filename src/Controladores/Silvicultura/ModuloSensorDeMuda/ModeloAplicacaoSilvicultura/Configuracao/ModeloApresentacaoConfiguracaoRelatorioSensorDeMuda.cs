@@ -11,7 +11,6 @@ using Solribex.Presentation.View.UseCase;
 using Solribex.Maquina.Mensagens.ModuloControlador.Alarmes;
 using Solribex.Maquina.Controladores.ModeloAplicacao.Silvicultura.Utils;
 using Solribex.Maquina.Mensagens.ModuloControlador.Alarmes.Dados;
-using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.Entidades;
 using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarme.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarmeResumido.Dados;
 

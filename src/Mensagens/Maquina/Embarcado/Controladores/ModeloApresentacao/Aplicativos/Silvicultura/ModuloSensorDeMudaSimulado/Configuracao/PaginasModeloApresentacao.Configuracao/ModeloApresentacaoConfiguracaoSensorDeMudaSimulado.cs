@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Windows.Input;
 using Solribex;
-using Solribex.Framework.Aplicacao.Exceptions;
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.DispositivosControlando;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.DispositivosControlando;
@@ -31,6 +30,8 @@ public class ModeloApresentacaoConfiguracaoSensorDeMudaSimulado : PresentationMo
         this.bus = bus;
         this.messageDialog = messageDialog;
         ModeloAplicacaoControladorSilviculturaSensorDeMuda = modeloAplicacaoControladorSilviculturaSensorDeMuda;
+        ModeloAplicacaoControladorSilviculturaSensorDeMuda.PropertyChanged += OnModeloApresentacaoControladorPropriedadeAlterada;
+        OnModeloApresentacaoControladorPropriedadeAlterada(this, new PropertyChangedEventArgs(nameof(ModeloAplicacaoControladorSilviculturaSensorDeMuda.Controlador)));
         ComandoSalvar = new SynchronizedCommand(
             () => FuncaoSalvar());
     }
