@@ -22,7 +22,7 @@ public static class Program
         try
         {
             var caminho = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "maquina.json");
-            provider = Composicao.Criar(File.ReadAllText(caminho));
+            provider = Composicao.Criar(File.ReadAllText(caminho), new ControladorModeloApresentacaoAplicativoSilviculturaRegistration());
             var aplicativo = provider.GetRequiredService<AplicativoSilvicultura>();
             _ = aplicativo.Iniciar(CancellationToken.None).ContinueWith(t => Console.WriteLine(
                 t.IsFaulted ? "Aplicativo encerrado com erro: " + Tela.Mensagem(t.Exception) : "Aplicativo encerrado"));
