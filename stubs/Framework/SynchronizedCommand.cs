@@ -47,10 +47,9 @@ public class SynchronizedCommand : ICommand
     public bool CanExecute(object parameter) =>
         habilitado && !(comportamento == SynchronizationBehavior.DisableWhileExecuting && Volatile.Read(ref ocupado) == 1);
 
-    public async void Execute(object parameter) => await ExecuteAsync(parameter);
+    public async void Execute(object parameter) => await ExecutarAsync();
 
-    // Para o shell (e os testes) aguardarem o fim da execução.
-    public async Task ExecuteAsync(object parameter = null)
+    private async Task ExecutarAsync()
     {
         if (comportamento == SynchronizationBehavior.EnqueueIfIddle)
         {

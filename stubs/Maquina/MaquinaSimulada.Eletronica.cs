@@ -193,7 +193,8 @@ public sealed partial class MaquinaSimulada
             return AvisosTrcControle.MicrocontroladorInexistente;
 
         trc.Configuracao.Identidade = mensagem.Configuracao.Identidade;
-        Publicar(new TrcControleAlterada(trc));
+        // O evento leva uma cópia, como a que chega pela rede: quem o recebe não altera a placa sem comando.
+        Publicar(new TrcControleAlterada(new TrcControle(trc.IdentidadeMicrocontrolador, new ConfiguracaoTrcControle { Identidade = trc.Configuracao.Identidade })));
         return AvisosTrcControle.NenhumAviso;
     }
 

@@ -49,13 +49,28 @@ public class ModeloAplicacaoControladorSilviculturaMarcadorDeCovas : ModeloAplic
     {
     }
 
+    // O marcador não mede velocidade: ela vem da distância entre dois disparos e do tempo (Data) entre eles.
+    private Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloPosicao.MarcadoresDePosicao.Dados.StatusMarcadorDePosicao disparoAnterior;
+
     protected override IDisposable AssinarEventos()
         => Bus.RegisterEventHandler<StatusMarcadorDePosicaoAlterado>((evento, _) =>
         {
             var leitura = evento.StatusMarcadorDePosicao;
-            AtualizarStatus(status => status with { Status = leitura.EstaHabilitado, Posicao = leitura.PosicaoFinal });
+            var anterior = disparoAnterior;
+            disparoAnterior = leitura;
+            double segundos = anterior == null ? 0 : (leitura.Data.Milissegundos - anterior.Data.Milissegundos) / 1000.0;
+            var velocidade = segundos > 0 ? Distancia(anterior.PosicaoFinal, leitura.PosicaoFinal) / segundos * 3.6 : 0;
+            AtualizarStatus(status => status with { Status = leitura.EstaHabilitado, Posicao = leitura.PosicaoFinal, Velocidade = new((float)velocidade) });
             return Task.CompletedTask;
         });
+
+    // Distância em metros pela aproximação plana (pontos próximos).
+    private static double Distancia(Solribex.Mathematics.Model.Geographic.Position2D de, Solribex.Mathematics.Model.Geographic.Position2D para)
+    {
+        double norte = (para.Latitude.Value - de.Latitude.Value) * Math.PI / 180;
+        double leste = (para.Longitude.Value - de.Longitude.Value) * Math.PI / 180 * Math.Cos(de.Latitude.Value * Math.PI / 180);
+        return Math.Sqrt(norte * norte + leste * leste) * Solribex.Mathematics.Model.Geographic.Position2D.RaioDaTerra;
+    }
 }
 
 /// <summary>Parâmetros do controlador de irrigação por bloco de válvulas.</summary>

@@ -1,0 +1,210 @@
+// Issue 9: módulo Irrigação Bloco de Válvulas (configuração 4), pela composição do início.
+using Solribex.Framework.Aplicacao.Messaging;
+using Solribex.Maquina.Apresentacao.ModeloApresentacao.GerenciarAplicativo;
+using Solribex.Maquina.Apresentacao.ModeloApresentacao.GerenciarTrabalho;
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.DispositivosControlando;
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.TiposControlador;
+using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
+using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.MenuInicial;
+using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.ModuloIrrigacaoBlocoDeValvulas;
+using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.ModuloIrrigacaoBlocoDeValvulas.Configuracao;
+using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicao.Dados;
+using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloPosicao.IrrigadoresDeMuda.Dados;
+using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.ModuloPosicao;
+using Solribex.Mathematics.Model.Drawing;
+using Solribex.Mathematics.Model.GeoMapping;
+using Solribex.Mathematics.Model.Geographic;
+using Solribex.Mathematics.Model.Legends;
+using F = Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.FabricaIdentidadeComponente;
+
+namespace Silvicultura.Testes;
+
+public class IrrigacaoBlocoDeValvulasTests
+{
+    private static readonly Position2D Posicao = new(new(-22), new(-47));
+
+    private static async Task<T> Topo<T>(Ambiente a)
+    {
+        await Ambiente.Esperar(() => a.Navegacao.Topo is T);
+        return (T)a.Navegacao.Topo;
+    }
+
+    // Do início: configuração 4, um trabalho, e o controlador do módulo iniciado.
+    private static async Task<Ambiente> Entrar(Action<Ambiente> antes = null)
+    {
+        var a = new Ambiente();
+        _ = a.Iniciar();
+        var tela = await Topo<ModeloApresentacaoTelaInicialSilvicultura>(a);
+        tela.BtnConfiguracao.Execute(null);
+        var selecao = await Topo<ModeloApresentacaoSelecaoConfiguracao>(a);
+        await Ambiente.Esperar(() => selecao.Configuracoes.Length > 0);
+        await selecao.Selecionar(4);
+        await Topo<ModeloApresentacaoTelaInicialSilvicultura>(a);
+        antes?.Invoke(a);
+        tela.BtnNavegacao.Execute(null);
+        await (await Topo<ModeloApresentacaoGerenciamentoTrabalho>(a)).Selecionar("Talhão 1");
+        await Ambiente.Esperar(() => a.Navegacao.Topo is ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas m && m.ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador != null);
+        return a;
+    }
+
+    // Já guardado: duas seções de 1,5 m e o deslocamento (0,3; -0,2).
+    private static void Semear(Ambiente a)
+    {
+        var (bus, d) = (a.Obter<Bus>(), a.Maquina.Dispositivo);
+        RepositorioDispositivoControlandoSilvicultura.ObterOuInicializar(bus, d, d, IdentidadeTipoControladorSilvicultura.IrrigacaoBlocoDeValvulas, new(1.5), new(1.5)).Result.TryGetValue(out var dc, out _);
+        dc.Deslocamento = new(new(0.3), new(-0.2));
+        RepositorioDispositivoControlandoSilvicultura.Alterar(bus, d, dc).Wait();
+    }
+
+    // Relato da eletrônica sobre o irrigador.
+    private static Task Relatar(Ambiente a, bool ligado, float kmh = 0) =>
+        a.Obter<Bus>().Send(new AlterarIrrigadorDeMudaManual(a.Maquina.Dispositivo, true, F.IrrigadorDeMudaSimulado.IrrigadorDeMuda1,
+            new StatusIrrigadorDeMuda { EstaHabilitado = ligado, PosicaoFinal = Posicao, Velocidade = new(kmh) }));
+
+    // A aba de navegação, com o MonitorDispositivos (como a view).
+    private static ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas Navegacao(Ambiente a)
+    {
+        var n = a.Obter<ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas>();
+        n.SetMonitorDispositivos(a.Obter<MonitorDispositivos>());
+        return n;
+    }
+
+    private static Color CorPontual(Ambiente a) => ((LegendaFixa)a.Obter<MonitorDispositivos>()
+        .MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.Single().ColecaoTelemetriaPontual.Legenda).Cor;
+
+    [Fact]
+    public async Task InitializeSensorPosicao_IrrigadorEmCadaSecao_SaidaTransistorComoComponenteTeorico1()
+    {
+        using var a = await Entrar(Semear);
+
+        a.Obter<ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas>().InitializeSensorPosicao();
+
+        var (m, saida, irrigador) = (a.Maquina, F.IdetidadeComponente(F.SaidaTransistorSimulada.SaidaTransistor1), F.IdetidadeComponente(F.IrrigadorDeMudaSimulado.IrrigadorDeMuda1));
+        var guardado = m.DispositivosControlando[(m.Dispositivo, 4)];
+        await Ambiente.Esperar(() => guardado.ComponenteTeorico1.IdentidadeComponente == saida);
+        Assert.All(guardado.Secoes, s => Assert.Equal(irrigador, s.ComponenteTeorico0.IdentidadeComponente));
+        Assert.True(m.IrrigadoresDeMuda[irrigador].EstaHabilitado && m.SaidasTransistor[saida].EstaHabilitado);
+        Assert.Equal(TipoSensorPosicao.IrrigaMuda, m.DispositivosAplicativo[m.Dispositivo].Parametros.TipoAntena);
+    }
+
+    [Fact]
+    public async Task Navegacao_SimularEletronica_TrocaAValvulaLigada()
+    {
+        var n = default(ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas);
+        using var a = await Entrar(x => n = Navegacao(x));
+        Assert.Equal(Colors.Red, CorPontual(a));
+
+        for (var i = 0; i < 3; i++)
+        {
+            n.ComandoSimularEletronica.Execute(null);
+            await Ambiente.Esperar(() => n.ValvulaLigadaReal == n.ValvulaLigadaSimulada && n.NumSecoes.Count(v => v) == 1);
+            Assert.True(n.NumSecoes[n.ValvulaLigadaReal - 1]);
+        }
+    }
+
+    [Fact]
+    public async Task Navegacao_SimularEletronica_ControladorDesligado_NaoEnviaNada()
+    {
+        using var a = await Entrar();
+        var n = Navegacao(a);
+        await Relatar(a, ligado: false);
+
+        n.ComandoSimularEletronica.Execute(null);
+
+        await Task.Delay(50);
+        Assert.Single(a.Maquina.IrrigadoresDeMuda); // o do relato
+        Assert.Equal(0, n.ValvulaLigadaSimulada);
+    }
+
+    [Fact]
+    public async Task SavingShapeELoadSavedPlanningInfo_SemControladorNada_ComEleIdaEVolta()
+    {
+        var n = default(ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas);
+        using var a = await Entrar(x =>
+        {
+            n = Navegacao(x); // ainda sem controlador
+            n.ShapeMap = new ShapeMap(ShapeType.Point) { Pontos = { new(Posicao, 5), new(Posicao, 2), new(Posicao, 9) } };
+            n.SavingShape().Wait();
+            n.LoadSavedPlanningInfo().Wait();
+        });
+        Assert.Equal((0, 0, ""), (a.Maquina.TrabalhosPorAplicacao.Count, n.ImportedPonto.Count, a.Dialogos.ToString()));
+
+        await n.SavingShape();
+        await n.LoadSavedPlanningInfo();
+
+        var ponto = Assert.Single(n.ImportedPonto);
+        Assert.True(ponto.Visivel);
+        Assert.Equal(n.ShapeMap.Pontos, ponto.Pontos);
+        var legenda = Assert.IsType<LegendaCustomColorStrategy>(ponto.Legenda);
+        Assert.Equal((2d, 9d), (legenda.Minimo, legenda.Maximo));
+    }
+
+    [Fact]
+    public async Task LoadSavedPlanningInfo_SemNadaSalvo_AvisaENadaImporta()
+    {
+        using var a = await Entrar();
+        var n = Navegacao(a);
+
+        await n.LoadSavedPlanningInfo();
+
+        Assert.Contains("TrabalhoInexistente", a.Dialogos.ToString());
+        Assert.True(n.ImportedPonto.Count == 0 && n.InformacaoShapePonto == null);
+    }
+
+    [Fact]
+    public async Task ComandoMarcarPonto_EnviaAoSensorDigitalOEstadoDoControlador()
+    {
+        using var a = await Entrar();
+        await Relatar(a, ligado: true, kmh: 5);
+
+        Navegacao(a).ComandoMarcarPonto.Execute(null);
+
+        var sensores = a.Maquina.SensoresDigitaisDePosicao;
+        await Ambiente.Esperar(() => sensores.Count == 1);
+        var l = sensores[F.IdetidadeComponente(F.SensorDigitalDePosicaoSimulado.SensorDigitalDePosicao01Overflow)].Status;
+        Assert.Equal((true, Posicao, 5f), (l.EstaHabilitado, l.Posicao, l.Velocidade.Value));
+    }
+
+    [Fact]
+    public async Task Configuracao_SalvarAplicaLarguraEDeslocamentoEReinicia_OpcaoOsMostra()
+    {
+        var n = default(ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas);
+        using var a = await Entrar(x => { Semear(x); n = Navegacao(x); }); // abas antes do controlador
+        n.ComandoConfigurar.Execute(null);
+        var c = await Topo<ModeloApresentacaoConfiguracaoIrrigacaoBlocoDeValvulas>(a);
+        Assert.Equal((0.3, -0.2), (c.MetreGpsAteOSensorX.Value, c.MetreGpsAteOSensorY.Value));
+        c.SetMonitorDispositivos(a.Obter<MonitorDispositivos>());
+        var (controlador, opcao) = (n.ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas, a.Obter<ModeloApresentacaoConfiguracaoOpcaoIrrigacaoBlocoDeValvulas>());
+
+        controlador.ParametrosEditavel.LarguraDaSecao = 2.5f;
+        c.MetreGpsAteOSensorX = new(0.4);
+        c.ComandoSalvar.Execute(null);
+
+        // Reiniciado: nova seção, novo deslocamento.
+        await Ambiente.Esperar(() => (opcao.LarguraDoTrabalho.Value, opcao.MetreGpsAteOSensorX.Value, opcao.MetreGpsAteOSensorY.Value) == (2.5, 0.4, -0.2));
+        Assert.Equal(2.5, Assert.Single(a.Maquina.DispositivosControlando[(a.Maquina.Dispositivo, 4)].Secoes).Largura.Value);
+        Assert.Equal(2.5f, controlador.Parametros.LarguraDaSecao);
+
+        c.ComandoVoltar.Execute(null);
+        await Topo<ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas>(a);
+    }
+
+    [Fact]
+    public async Task Mapa_SetMonitorDispositivos_DaAsLegendasDoMapa()
+    {
+        using var a = await Entrar(x => x.Obter<ModeloApresentacaoConfiguracaoMapaIrrigacaoBlocoDeValvulas>().SetMonitorDispositivos(x.Obter<MonitorDispositivos>()));
+
+        Assert.Equal(Colors.Blue, CorPontual(a));
+    }
+
+    [Fact]
+    public async Task Operacao_MostraAVelocidadeDoControlador()
+    {
+        using var a = await Entrar();
+        var o = a.Obter<ModeloApresentacaoConfiguracaoOperacaoIrrigacaoBlocoDeValvulas>();
+
+        await Relatar(a, ligado: true, kmh: 7);
+
+        Assert.Equal(7f, o.VelocidadeInformacaoGps);
+    }
+}
