@@ -57,9 +57,9 @@ public class IrrigacaoBlocoDeValvulasTests
     }
 
     // Relato da eletrônica sobre o irrigador.
-    private static Task Relatar(Ambiente a, bool ligado, float kmh = 0) =>
+    private static Task Relatar(Ambiente a, float kmh) =>
         a.Obter<Bus>().Send(new AlterarIrrigadorDeMudaManual(a.Maquina.Dispositivo, true, F.IrrigadorDeMudaSimulado.IrrigadorDeMuda1,
-            new StatusIrrigadorDeMuda { EstaHabilitado = ligado, PosicaoFinal = Posicao, Velocidade = new(kmh) }));
+            new StatusIrrigadorDeMuda { EstaHabilitado = true, PosicaoFinal = Posicao, Velocidade = new(kmh) }));
 
     // A aba de navegação, com o MonitorDispositivos (como a view).
     private static ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas Navegacao(Ambiente a)
@@ -107,12 +107,12 @@ public class IrrigacaoBlocoDeValvulasTests
     {
         using var a = await Entrar();
         var n = Navegacao(a);
-        await Relatar(a, ligado: false);
+        n.ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.ComandoFinalizar.Execute(null);
 
         n.ComandoSimularEletronica.Execute(null);
 
         await Task.Delay(50);
-        Assert.Single(a.Maquina.IrrigadoresDeMuda); // o do relato
+        Assert.Empty(a.Maquina.IrrigadoresDeMuda);
         Assert.Equal(0, n.ValvulaLigadaSimulada);
     }
 
@@ -155,7 +155,7 @@ public class IrrigacaoBlocoDeValvulasTests
     public async Task ComandoMarcarPonto_EnviaAoSensorDigitalOEstadoDoControlador()
     {
         using var a = await Entrar();
-        await Relatar(a, ligado: true, kmh: 5);
+        await Relatar(a, kmh: 5);
 
         Navegacao(a).ComandoMarcarPonto.Execute(null);
 
@@ -203,7 +203,7 @@ public class IrrigacaoBlocoDeValvulasTests
         using var a = await Entrar();
         var o = a.Obter<ModeloApresentacaoConfiguracaoOperacaoIrrigacaoBlocoDeValvulas>();
 
-        await Relatar(a, ligado: true, kmh: 7);
+        await Relatar(a, kmh: 7);
 
         Assert.Equal(7f, o.VelocidadeInformacaoGps);
     }

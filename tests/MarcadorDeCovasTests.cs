@@ -49,9 +49,9 @@ public class MarcadorDeCovasTests
     }
 
     // A eletrônica relata um disparo do marcador (como o marcador real faria).
-    private static Task Disparar(Ambiente a, Position2D posicao, long ms, bool habilitado = true) =>
+    private static Task Disparar(Ambiente a, Position2D posicao, long ms) =>
         a.Obter<Bus>().Send(new AlterarMarcadorDePosicaoManual(a.Maquina.Dispositivo, true, FabricaIdentidadeComponente.MarcadorDePosicaoSimulado.MarcadorPosicao1,
-            new StatusMarcadorDePosicao { EstaHabilitado = habilitado, PosicaoFinal = posicao, Data = new SolribexEpochDateTime(ms) }));
+            new StatusMarcadorDePosicao { EstaHabilitado = true, PosicaoFinal = posicao, Data = new SolribexEpochDateTime(ms) }));
 
     private static List<StatusMarcadorDePosicao> Escutar(Ambiente a)
     {
@@ -97,9 +97,11 @@ public class MarcadorDeCovasTests
     public async Task Navegacao_SimularEletronica_MarcaDe3mAtrasDoVeiculoAteEle_EComandoConfigurarAbreAConfiguracao()
     {
         var navegacao = default(ModuloApresentacaoNavegacaoMarcadorDeCovas);
-        var (a, _) = await Entrar(a => (navegacao = a.Obter<ModuloApresentacaoNavegacaoMarcadorDeCovas>()).SetMonitorDispositivos(a.Obter<MonitorDispositivos>()));
+        var (a, modulo) = await Entrar(a => (navegacao = a.Obter<ModuloApresentacaoNavegacaoMarcadorDeCovas>()).SetMonitorDispositivos(a.Obter<MonitorDispositivos>()));
         using var _a = a;
         Assert.Equal(Colors.Red, CorPontual(a));
+        modulo.InitializeSensorPosicao(); // como a tela faz ao abrir: o marcador parado não desliga o controlador
+        await Ambiente.Esperar(() => modulo.DispositivoControlando != null);
         var leste = Inicio.RhumbDestinationPoint(new Metre(10), new ArcDegree(90));
         await Disparar(a, Inicio, 1000);
         await Disparar(a, leste, 2000); // o veículo segue para leste
@@ -124,8 +126,7 @@ public class MarcadorDeCovasTests
     {
         var (a, modulo) = await Entrar();
         using var _ = a;
-        await Disparar(a, Inicio, 1000, habilitado: false);
-        Assert.False(modulo.ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador.StatusControlador.Status);
+        modulo.ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.ComandoFinalizar.Execute(null);
         var enviados = Escutar(a);
 
         a.Obter<ModuloApresentacaoNavegacaoMarcadorDeCovas>().ComandoSimularEletronica.Execute(null);

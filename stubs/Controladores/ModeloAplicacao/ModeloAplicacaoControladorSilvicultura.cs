@@ -14,6 +14,7 @@ using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDoDispositivo;
 using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDoDispositivo.Dados;
 using Solribex.Mathematics.Model.Dimensions.Length;
 using Solribex.Mathematics.Model.Dimensions.PlaneAngle;
+using Solribex.Mathematics.Model.Dimensions.Speed;
 using Solribex.Mathematics.Model.Geographic;
 
 namespace Solribex.Maquina.Controladores.ModeloAplicacao.Silvicultura;
@@ -32,6 +33,7 @@ public abstract class ModeloAplicacaoControladorSilvicultura : ModeloAplicacaoCo
     private IDisposable assinatura;
     private IdentidadeTrabalhoPorAplicacao trabalhoDosIndicadores;
     private DateTime instanteUltimoEstado;
+    private bool componenteHabilitado;
 
     protected ModeloAplicacaoControladorSilvicultura(Bus bus, MonitorDispositivos monitorDispositivos, IdentidadeTipoControladorSilvicultura tipo)
     {
@@ -101,18 +103,19 @@ public abstract class ModeloAplicacaoControladorSilvicultura : ModeloAplicacaoCo
     protected abstract IDisposable AssinarEventos();
 
     /// <summary>
-    /// Aplica uma leitura da eletrônica ao estado do controlador. O tempo desde a leitura anterior vai
-    /// para um só indicador, conforme o estado que vigorou nesse intervalo.
+    /// Aplica uma leitura da eletrônica ao estado do controlador (Status é o controlador ligado: não muda com as leituras).
+    /// O tempo desde a leitura anterior vai para um só indicador, conforme a leitura que vigorou nesse intervalo.
     /// </summary>
-    protected void AtualizarStatus(Func<StatusControlador, StatusControlador> alterar)
+    protected void AtualizarStatus(bool habilitado, Func<StatusControlador, StatusControlador> alterar)
     {
         var controlador = Controlador;
         if (controlador == null) return;
 
         var agora = DateTime.UtcNow;
         var anterior = controlador.StatusControlador;
-        Acumular(anterior, (float)(agora - instanteUltimoEstado).TotalSeconds);
+        Acumular(componenteHabilitado, anterior.Velocidade, (float)(agora - instanteUltimoEstado).TotalSeconds);
         instanteUltimoEstado = agora;
+        componenteHabilitado = habilitado;
 
         var novo = alterar(anterior);
         if (novo.Posicao != anterior.Posicao)
@@ -154,7 +157,8 @@ public abstract class ModeloAplicacaoControladorSilvicultura : ModeloAplicacaoCo
             Indicadores = new Indicadores { TempoProdutivo = 0, TempoImprodutivo = 0, TempoEmTranslado = 0 };
         trabalhoDosIndicadores = sessaoDeTrabalho.IdentidadeTrabalhoPorAplicacaoApontado;
         instanteUltimoEstado = DateTime.UtcNow;
-        // O controlador começa ligado; as leituras da eletrônica mudam o estado daí em diante.
+        componenteHabilitado = true;
+        // O controlador fica ligado enquanto executa; as leituras da eletrônica mudam posição, velocidade e indicadores.
         Controlador = new Controlador(Identidade, new ConfiguracaoControlador(sessaoDeTrabalho), new StatusControlador { Status = true });
         assinatura = AssinarEventos();
         monitorDispositivos.MostrarTrabalhando(Identidade);
@@ -169,12 +173,12 @@ public abstract class ModeloAplicacaoControladorSilvicultura : ModeloAplicacaoCo
         monitorDispositivos.RemoverTrabalhando(Identidade);
     }
 
-    private void Acumular(StatusControlador estado, float segundos)
+    private void Acumular(bool habilitado, KilometrePerHour velocidade, float segundos)
     {
         var atual = Indicadores;
-        if (estado.Status)
+        if (habilitado)
             Indicadores = atual with { TempoProdutivo = atual.TempoProdutivo + segundos };
-        else if (estado.Velocidade.Value >= VelocidadeMinimaEmMovimento)
+        else if (velocidade.Value >= VelocidadeMinimaEmMovimento)
             Indicadores = atual with { TempoEmTranslado = atual.TempoEmTranslado + segundos };
         else
             Indicadores = atual with { TempoImprodutivo = atual.TempoImprodutivo + segundos };

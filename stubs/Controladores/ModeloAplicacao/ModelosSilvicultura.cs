@@ -36,7 +36,7 @@ public class ModeloAplicacaoControladorSilviculturaSensorDeMuda : ModeloAplicaca
         => Bus.RegisterEventHandler<StatusSensorDigitalDePosicaoAlterado>((evento, _) =>
         {
             var leitura = evento.StatusSensorDigitalDePosicao;
-            AtualizarStatus(status => status with { Status = leitura.EstaHabilitado, Posicao = leitura.Posicao, Velocidade = leitura.Velocidade });
+            AtualizarStatus(leitura.EstaHabilitado, status => status with { Posicao = leitura.Posicao, Velocidade = leitura.Velocidade });
             return Task.CompletedTask;
         });
 }
@@ -60,7 +60,7 @@ public class ModeloAplicacaoControladorSilviculturaMarcadorDeCovas : ModeloAplic
             disparoAnterior = leitura;
             double segundos = anterior == null ? 0 : (leitura.Data.Milissegundos - anterior.Data.Milissegundos) / 1000.0;
             var velocidade = segundos > 0 ? Distancia(anterior.PosicaoFinal, leitura.PosicaoFinal) / segundos * 3.6 : 0;
-            AtualizarStatus(status => status with { Status = leitura.EstaHabilitado, Posicao = leitura.PosicaoFinal, Velocidade = new((float)velocidade) });
+            AtualizarStatus(leitura.EstaHabilitado, status => status with { Posicao = leitura.PosicaoFinal, Velocidade = new((float)velocidade) });
             return Task.CompletedTask;
         });
 
@@ -108,7 +108,7 @@ public class ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas : Mo
             var secoes = StatusDasSessoes;
             if (leitura.NumeroDaValvula > 0 && leitura.NumeroDaValvula <= secoes.Count)
                 secoes[leitura.NumeroDaValvula - 1].Status = leitura.EstaHabilitado;
-            AtualizarStatus(status => status with { Status = leitura.EstaHabilitado, Posicao = leitura.PosicaoFinal, Velocidade = leitura.Velocidade });
+            AtualizarStatus(leitura.EstaHabilitado, status => status with { Posicao = leitura.PosicaoFinal, Velocidade = leitura.Velocidade });
             return Task.CompletedTask;
         });
 }
