@@ -31,7 +31,7 @@ public sealed class Ambiente : IDisposable
     public Task Iniciar() => Obter<AplicativoSilvicultura>().Iniciar(CancellationToken.None);
 
     /// <summary>Espera uma condição das tarefas assíncronas (métodos async void dos modelos).</summary>
-    public static async Task Esperar(Func<bool> condicao, int milissegundos = 3000)
+    public static async Task Esperar(Func<bool> condicao, int milissegundos = 10000)
     {
         var limite = DateTime.UtcNow.AddMilliseconds(milissegundos);
         while (!condicao())

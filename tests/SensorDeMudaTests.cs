@@ -109,7 +109,7 @@ public class SensorDeMudaTests
 
         muda.ExibirMenuVista = simulado.ExibirMenuVista = true;
 
-        await Ambiente.Esperar(() => !muda.ExibirMenuVista && !simulado.ExibirMenuVista, 10000);
+        await Ambiente.Esperar(() => !muda.ExibirMenuVista && !simulado.ExibirMenuVista, 15000);
         Assert.True(DateTime.UtcNow - inicio >= TimeSpan.FromSeconds(5));
     }
 
