@@ -29,11 +29,6 @@ public class AplicativoTests
     private static Task<Void> AbrirAplicativo(Ambiente ambiente) =>
         ambiente.Navegacao.PushAsync(ambiente.Obter<Factory<PresenterBase<ModeloApresentacaoOpcoesControladorSilvicultura, Void, Void>>>().Create());
 
-    private static async Task<T> Topo<T>(Ambiente ambiente)
-    {
-        await Ambiente.Esperar(() => ambiente.Navegacao.Topo is T);
-        return (T)ambiente.Navegacao.Topo;
-    }
 
     [Theory]
     [InlineData(2, typeof(ModeloApresentacaoConfiguracaoSilviculturaSensorDeMudaSimulado))]
@@ -45,7 +40,7 @@ public class AplicativoTests
 
         _ = AbrirAplicativo(ambiente);
 
-        var tela = await Topo<ModeloApresentacaoConfiguracaoSilvicultura>(ambiente);
+        var tela = await ambiente.Topo<ModeloApresentacaoConfiguracaoSilvicultura>();
         Assert.IsAssignableFrom(modulo, tela);
         Assert.Equal(ambiente.Maquina.SessaoAtiva, tela.ModeloAplicacaoControladorSilvicultura.SessaoDoDispositivo.Identidade);
     }
@@ -76,7 +71,7 @@ public class AplicativoTests
         await GuardarConfiguracaoPadrao(ambiente, 1);
         var aberto = AbrirAplicativo(ambiente);
 
-        var modulo = await Topo<ModeloApresentacaoConfiguracaoSilviculturaSensorDeMuda>(ambiente);
+        var modulo = await ambiente.Topo<ModeloApresentacaoConfiguracaoSilviculturaSensorDeMuda>();
         var controlador = modulo.ModeloAplicacaoControladorSilvicultura;
         var monitor = modulo.MonitorDispositivos;
         await Ambiente.Esperar(() => controlador.Controlador != null);
@@ -89,7 +84,7 @@ public class AplicativoTests
         await Ambiente.Esperar(() => controlador.Controlador == null);
         Assert.Null(monitor.MonitorDispositivosTrabalhando.Selecionado);
         Assert.Empty(monitor.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao);
-        var aplicativo = await Topo<ModeloApresentacaoOpcoesControladorSilvicultura>(ambiente);
+        var aplicativo = await ambiente.Topo<ModeloApresentacaoOpcoesControladorSilvicultura>();
 
         aplicativo.BtnVoltar.Execute(null);
         await Ambiente.Esperar(() => aberto.IsCompleted);

@@ -1,11 +1,8 @@
 // Issue 9: módulo Irrigação Bloco de Válvulas (configuração 4), pela composição do início.
 using Solribex.Framework.Aplicacao.Messaging;
-using Solribex.Maquina.Apresentacao.ModeloApresentacao.GerenciarAplicativo;
-using Solribex.Maquina.Apresentacao.ModeloApresentacao.GerenciarTrabalho;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.DispositivosControlando;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.TiposControlador;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
-using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.MenuInicial;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.ModuloIrrigacaoBlocoDeValvulas;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.ModuloIrrigacaoBlocoDeValvulas.Configuracao;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicao.Dados;
@@ -23,27 +20,12 @@ public class IrrigacaoBlocoDeValvulasTests
 {
     private static readonly Position2D Posicao = new(new(-22), new(-47));
 
-    private static async Task<T> Topo<T>(Ambiente a)
-    {
-        await Ambiente.Esperar(() => a.Navegacao.Topo is T);
-        return (T)a.Navegacao.Topo;
-    }
 
     // Do início: configuração 4, um trabalho, e o controlador do módulo iniciado.
     private static async Task<Ambiente> Entrar(Action<Ambiente> antes = null)
     {
         var a = new Ambiente();
-        _ = a.Iniciar();
-        var tela = await Topo<ModeloApresentacaoTelaInicialSilvicultura>(a);
-        tela.BtnConfiguracao.Execute(null);
-        var selecao = await Topo<ModeloApresentacaoSelecaoConfiguracao>(a);
-        await Ambiente.Esperar(() => selecao.Configuracoes.Length > 0);
-        await selecao.Selecionar(4);
-        await Topo<ModeloApresentacaoTelaInicialSilvicultura>(a);
-        antes?.Invoke(a);
-        tela.BtnNavegacao.Execute(null);
-        await (await Topo<ModeloApresentacaoGerenciamentoTrabalho>(a)).Selecionar("Talhão 1");
-        await Ambiente.Esperar(() => a.Navegacao.Topo is ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas m && m.ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador != null);
+        await a.AbrirModulo<ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas>(4, antes);
         return a;
     }
 
@@ -171,7 +153,7 @@ public class IrrigacaoBlocoDeValvulasTests
         var n = default(ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas);
         using var a = await Entrar(x => { Semear(x); n = Navegacao(x); }); // abas antes do controlador
         n.ComandoConfigurar.Execute(null);
-        var c = await Topo<ModeloApresentacaoConfiguracaoIrrigacaoBlocoDeValvulas>(a);
+        var c = await a.Topo<ModeloApresentacaoConfiguracaoIrrigacaoBlocoDeValvulas>();
         Assert.Equal((0.3, -0.2), (c.MetreGpsAteOSensorX.Value, c.MetreGpsAteOSensorY.Value));
         c.SetMonitorDispositivos(a.Obter<MonitorDispositivos>());
         var (controlador, opcao) = (n.ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas, a.Obter<ModeloApresentacaoConfiguracaoOpcaoIrrigacaoBlocoDeValvulas>());
@@ -186,7 +168,7 @@ public class IrrigacaoBlocoDeValvulasTests
         Assert.Equal(2.5f, controlador.Parametros.LarguraDaSecao);
 
         c.ComandoVoltar.Execute(null);
-        await Topo<ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas>(a);
+        await a.Topo<ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas>();
     }
 
     [Fact]

@@ -1,7 +1,5 @@
 // Issue 8: as telas do módulo Marcador de Covas (configuração 3), pela composição do início.
 using Solribex.Framework.Aplicacao.Messaging;
-using Solribex.Maquina.Apresentacao.ModeloApresentacao.GerenciarAplicativo;
-using Solribex.Maquina.Apresentacao.ModeloApresentacao.GerenciarTrabalho;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.MenuInicial;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.ModuloMarcadorDeCovas;
@@ -23,29 +21,12 @@ public class MarcadorDeCovasTests
 {
     private static readonly Position2D Inicio = new(new ArcDegree(-22), new ArcDegree(-47));
 
-    private static async Task<T> Topo<T>(Ambiente a)
-    {
-        await Ambiente.Esperar(() => a.Navegacao.Topo is T);
-        return (T)a.Navegacao.Topo;
-    }
 
     // Do início: escolhe a configuração 3, escolhe o trabalho e espera o controlador do módulo iniciado.
     private static async Task<(Ambiente, ModeloApresentacaoSilviculturaMarcadorDeCovas)> Entrar(Action<Ambiente> antes = null)
     {
         var a = new Ambiente();
-        _ = a.Iniciar();
-        var tela = await Topo<ModeloApresentacaoTelaInicialSilvicultura>(a);
-        tela.BtnConfiguracao.Execute(null);
-        var selecao = await Topo<ModeloApresentacaoSelecaoConfiguracao>(a);
-        await Ambiente.Esperar(() => selecao.Configuracoes.Length > 0);
-        await selecao.Selecionar(3);
-        await Topo<ModeloApresentacaoTelaInicialSilvicultura>(a);
-        antes?.Invoke(a);
-        tela.BtnNavegacao.Execute(null);
-        await (await Topo<ModeloApresentacaoGerenciamentoTrabalho>(a)).Selecionar("Talhão 1");
-        var modulo = await Topo<ModeloApresentacaoSilviculturaMarcadorDeCovas>(a);
-        await Ambiente.Esperar(() => modulo.ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador != null);
-        return (a, modulo);
+        return (a, await a.AbrirModulo<ModeloApresentacaoSilviculturaMarcadorDeCovas>(3, antes));
     }
 
     // A eletrônica relata um disparo do marcador (como o marcador real faria).
@@ -84,13 +65,13 @@ public class MarcadorDeCovasTests
         using var _ = a;
 
         modulo.ComandoConfigurar.Execute(null);
-        var configuracao = await Topo<ModeloApresentacaoConfiguracaoMarcadorDeCovas>(a);
+        var configuracao = await a.Topo<ModeloApresentacaoConfiguracaoMarcadorDeCovas>();
         Assert.Equal(new Metre(1), configuracao.LarguraDoTrabalho);
 
         configuracao.ComandoVoltar.Execute(null);
-        Assert.Same(modulo, await Topo<ModeloApresentacaoSilviculturaMarcadorDeCovas>(a));
+        Assert.Same(modulo, await a.Topo<ModeloApresentacaoSilviculturaMarcadorDeCovas>());
         modulo.ComandoVoltar.Execute(null);
-        await Topo<ModeloApresentacaoOpcoesControladorSilvicultura>(a);
+        await a.Topo<ModeloApresentacaoOpcoesControladorSilvicultura>();
     }
 
     [Fact]
@@ -118,7 +99,7 @@ public class MarcadorDeCovasTests
         Assert.Equal(3, metrosAOeste, 3);
 
         navegacao.ComandoConfigurar.Execute(null);
-        await Topo<ModeloApresentacaoConfiguracaoMarcadorDeCovas>(a);
+        await a.Topo<ModeloApresentacaoConfiguracaoMarcadorDeCovas>();
     }
 
     [Fact]
@@ -141,7 +122,7 @@ public class MarcadorDeCovasTests
         var (a, modulo) = await Entrar();
         using var _ = a;
         modulo.ComandoConfigurar.Execute(null);
-        var configuracao = await Topo<ModeloApresentacaoConfiguracaoMarcadorDeCovas>(a);
+        var configuracao = await a.Topo<ModeloApresentacaoConfiguracaoMarcadorDeCovas>();
         configuracao.SetMonitorDispositivos(a.Obter<MonitorDispositivos>());
         var opcao = a.Obter<ModeloApresentacaoConfiguracaoOpcaoMarcadorDeCovas>(); // a aba já aberta
 

@@ -2,12 +2,9 @@
 using System.Globalization;
 using Solribex.Dominio.Mensagens.ModuloValores;
 using Solribex.Framework.Aplicacao.Messaging;
-using Solribex.Maquina.Apresentacao.ModeloApresentacao.GerenciarAplicativo;
-using Solribex.Maquina.Apresentacao.ModeloApresentacao.GerenciarTrabalho;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Controladores.ModeloAplicacao.Silvicultura;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura;
-using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.MenuInicial;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.ModuloSensorDeMuda;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.ModuloSensorDeMuda.Configuracao;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloPosicao.SensoresDigitaisDePosicao.Dados;
@@ -114,19 +111,8 @@ public class RelatorioTests
     // Como o operador: escolhe a configuração Sensor de Muda, abre um trabalho e o módulo inicia o controlador.
     private static async Task<ModeloAplicacaoControladorSilviculturaSensorDeMuda> AbrirSensorDeMuda(Ambiente ambiente)
     {
-        _ = ambiente.Iniciar();
-        var inicial = Assert.IsType<ModeloApresentacaoTelaInicialSilvicultura>(ambiente.Navegacao.Topo);
-        inicial.BtnConfiguracao.Execute(null);
-        await Ambiente.Esperar(() => ambiente.Navegacao.Topo is ModeloApresentacaoSelecaoConfiguracao);
-        await ((ModeloApresentacaoSelecaoConfiguracao)ambiente.Navegacao.Topo).Selecionar(1);
-        inicial.ObterStrings();
-        await Ambiente.Esperar(() => inicial.IsAplicativoEnabled);
-        inicial.BtnNavegacao.Execute(null);
-        await Ambiente.Esperar(() => ambiente.Navegacao.Topo is ModeloApresentacaoGerenciamentoTrabalho);
-        await ((ModeloApresentacaoGerenciamentoTrabalho)ambiente.Navegacao.Topo).Selecionar("Talhão 1");
-        var controlador = ambiente.Obter<ModeloAplicacaoControladorSilviculturaSensorDeMuda>();
-        await Ambiente.Esperar(() => ambiente.Navegacao.Topo is ModeloApresentacaoSilviculturaSensorDeMuda && controlador.Controlador != null);
-        return controlador;
+        await ambiente.AbrirModulo<ModeloApresentacaoSilviculturaSensorDeMuda>(1);
+        return ambiente.Obter<ModeloAplicacaoControladorSilviculturaSensorDeMuda>();
     }
 
     // Como a página do módulo ao mostrar a aba: entrega o monitor e inicia o relatório.

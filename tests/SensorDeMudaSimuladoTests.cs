@@ -21,14 +21,8 @@ public class SensorDeMudaSimuladoTests
         IdetidadeComponente(SensorDigitalDePosicaoSimulado.Posicao);
 
     private static Task<ModeloApresentacaoSilviculturaSensorDeMudaSimulado> AbrirSimulado(Ambiente ambiente) =>
-        AbrirModulo<ModeloApresentacaoSilviculturaSensorDeMudaSimulado>(ambiente, 2);
+        ambiente.AbrirModulo<ModeloApresentacaoSilviculturaSensorDeMudaSimulado>(2);
 
-    // O modelo no topo da navegação, quando chegar.
-    internal static async Task<T> Topo<T>(Ambiente ambiente)
-    {
-        await Ambiente.Esperar(() => ambiente.Navegacao.Topo is T);
-        return (T)ambiente.Navegacao.Topo;
-    }
 
     // O último estado que o sensor simulado recebeu: habilitado, posição e velocidade.
     internal static async Task<(bool, Position2D, float)> Sensor(Ambiente ambiente, SensorDigitalDePosicaoSimulado componente)
@@ -167,7 +161,7 @@ public class SensorDeMudaSimuladoTests
 
         ambiente.Obter<ModeloApresentacaoOpcoesSensorDeMudaSimulado>().ComandoSairAplicacao.Execute(null);
 
-        await Topo<ModeloApresentacaoOpcoesControladorSilvicultura>(ambiente);
+        await ambiente.Topo<ModeloApresentacaoOpcoesControladorSilvicultura>();
         Assert.Null(modelo.Controlador);
         Assert.Null(ambiente.Obter<MonitorDispositivos>().MonitorDispositivosTrabalhando.Selecionado);
     }

@@ -1,7 +1,5 @@
 // Issue 6: o módulo Sensor de Muda (configuração 1); auxiliares comuns aqui e em SensorDeMudaSimuladoTests.
 using Solribex.Framework.Aplicacao.Messaging;
-using Solribex.Maquina.Apresentacao.ModeloApresentacao.GerenciarAplicativo;
-using Solribex.Maquina.Apresentacao.ModeloApresentacao.GerenciarTrabalho;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.TiposControlador;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura;
@@ -26,22 +24,8 @@ public class SensorDeMudaTests
 {
     internal static readonly Position2D Ponto = new(new ArcDegree(-22.9), new ArcDegree(-47.1));
 
-    // Do início: BtnConfiguracao → Selecionar N → BtnNavegacao → Selecionar "Talhao" → o módulo, com o controlador carregado.
-    internal static async Task<T> AbrirModulo<T>(Ambiente ambiente, int configuracao) where T : ModeloApresentacaoConfiguracaoSilvicultura
-    {
-        _ = ambiente.Iniciar();
-        var inicial = Assert.IsType<ModeloApresentacaoTelaInicialSilvicultura>(ambiente.Navegacao.Topo);
-        inicial.BtnConfiguracao.Execute(null);
-        await (await Topo<ModeloApresentacaoSelecaoConfiguracao>(ambiente)).Selecionar(configuracao);
-        await Ambiente.Esperar(() => ambiente.Navegacao.Topo == inicial);
-        inicial.BtnNavegacao.Execute(null);
-        await (await Topo<ModeloApresentacaoGerenciamentoTrabalho>(ambiente)).Selecionar("Talhao");
-        var modulo = await Topo<T>(ambiente);
-        await Ambiente.Esperar(() => modulo.ModeloAplicacaoControladorSilvicultura.Controlador != null);
-        return modulo;
-    }
 
-    static Task<ModeloApresentacaoSilviculturaSensorDeMuda> Abrir(Ambiente ambiente) => AbrirModulo<ModeloApresentacaoSilviculturaSensorDeMuda>(ambiente, 1);
+    static Task<ModeloApresentacaoSilviculturaSensorDeMuda> Abrir(Ambiente ambiente) => ambiente.AbrirModulo<ModeloApresentacaoSilviculturaSensorDeMuda>(1);
 
     // Uma leitura da eletrônica num sensor digital de posição: vira o estado do controlador.
     internal static Task Relatar(Ambiente ambiente, float kmh) =>
@@ -83,7 +67,7 @@ public class SensorDeMudaTests
 
         ambiente.Obter<ModuloApresentacaoNavegacaoSensorDeMuda>().ComandoConfigurar.Execute(null);
 
-        await Topo<ModeloApresentacaoConfiguracaoMarcadorDeCovas>(ambiente);
+        await ambiente.Topo<ModeloApresentacaoConfiguracaoMarcadorDeCovas>();
     }
 
     [Fact]
@@ -168,7 +152,7 @@ public class SensorDeMudaTests
 
         ambiente.Obter<ModeloApresentacaoOpcoesSensorDeMuda>().ComandoSairAplicacao.Execute(null);
 
-        await Topo<ModeloApresentacaoOpcoesControladorSilvicultura>(ambiente);
+        await ambiente.Topo<ModeloApresentacaoOpcoesControladorSilvicultura>();
     }
 
     [Fact]

@@ -1,11 +1,8 @@
 // Issue 5: seleção do tipo de sensor de posição e as comunicações com a eletrônica (analógica e serial).
 using Solribex.Framework.Aplicacao.Messaging;
-using Solribex.Maquina.Apresentacao.ModeloApresentacao.GerenciarAplicativo;
-using Solribex.Maquina.Apresentacao.ModeloApresentacao.GerenciarTrabalho;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSilvicultura.Aplicativos;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.InicializacaoDados;
-using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.MenuInicial;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.ModuloIrrigacaoBlocoDeValvulas;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.ModuloSensorDeMuda;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicao.Dados;
@@ -24,7 +21,7 @@ public class SensorPosicaoTests
         var iniciada = 0;
         serial.PortaSerialInitialized += (_, _) => iniciada++;
 
-        var modulo = await AbrirModulo<ModeloApresentacaoSilviculturaSensorDeMuda>(ambiente, 1);
+        var modulo = await ambiente.AbrirModulo<ModeloApresentacaoSilviculturaSensorDeMuda>(1);
         modulo.InitializeSensorPosicao();
 
         // O módulo liga o sensor digital de posição simulado: o primeiro estado dele inicializa a porta serial.
@@ -79,7 +76,7 @@ public class SensorPosicaoTests
     public async Task SelecaoNenhuma_Irrigacao_GravaIrrigaMudaSemLigarComunicacao()
     {
         using var ambiente = new Ambiente();
-        var modulo = await AbrirModulo<ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas>(ambiente, 4);
+        var modulo = await ambiente.AbrirModulo<ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas>(4);
 
         modulo.InitializeSensorPosicao();
 
@@ -111,7 +108,7 @@ public class SensorPosicaoTests
         var serial = ambiente.Obter<ComunicacaoPortaSerial>();
         var iniciada = 0;
         serial.PortaSerialInitialized += (_, _) => iniciada++;
-        var modulo = await AbrirModulo<ModeloApresentacaoSilviculturaSensorDeMuda>(ambiente, 1);
+        var modulo = await ambiente.AbrirModulo<ModeloApresentacaoSilviculturaSensorDeMuda>(1);
 
         modulo.InitializeSensorPosicao();
 
@@ -140,23 +137,6 @@ public class SensorPosicaoTests
         await Ambiente.Esperar(() => trc.Configuracao.Identidade.Valor == IdentidadeTrcControle.Tipo.ControladorSimuladoParaTestesCOM1ProximoSerial);
     }
 
-    // O caminho do app: configuração escolhida na tela do shell, trabalho escolhido, e o módulo no topo já iniciado.
-    private static async Task<T> AbrirModulo<T>(Ambiente ambiente, int configuracao) where T : ModeloApresentacaoConfiguracaoSilvicultura
-    {
-        _ = ambiente.Iniciar();
-        var inicial = Assert.IsType<ModeloApresentacaoTelaInicialSilvicultura>(ambiente.Navegacao.Topo);
-        inicial.BtnConfiguracao.Execute(null);
-        await Ambiente.Esperar(() => ambiente.Navegacao.Topo is ModeloApresentacaoSelecaoConfiguracao);
-        await ((ModeloApresentacaoSelecaoConfiguracao)ambiente.Navegacao.Topo).Selecionar(configuracao);
-        await Ambiente.Esperar(() => ambiente.Navegacao.Topo == inicial);
-        inicial.BtnNavegacao.Execute(null);
-        await Ambiente.Esperar(() => ambiente.Navegacao.Topo is ModeloApresentacaoGerenciamentoTrabalho);
-        await ((ModeloApresentacaoGerenciamentoTrabalho)ambiente.Navegacao.Topo).Selecionar("Talhão 1");
-        await Ambiente.Esperar(() => ambiente.Navegacao.Topo is T);
-        var modulo = (T)ambiente.Navegacao.Topo;
-        await Ambiente.Esperar(() => modulo.ModeloAplicacaoControladorSilvicultura.Controlador != null);
-        return modulo;
-    }
 
     // O dispositivo já tem gravado o sensor analógico da placa-mãe (e a porta): o módulo segue pelo registro.
     private static async Task<(ComunicacaoSensorAnalogico, Func<int>)> LigarAnalogico(Ambiente ambiente, string porta)
@@ -165,7 +145,7 @@ public class SensorPosicaoTests
         var analogico = ambiente.Obter<ComunicacaoSensorAnalogico>();
         var inicializado = 0;
         analogico.SensorAnalogicoInitialized += (_, _) => inicializado++;
-        var modulo = await AbrirModulo<ModeloApresentacaoSilviculturaSensorDeMuda>(ambiente, 1);
+        var modulo = await ambiente.AbrirModulo<ModeloApresentacaoSilviculturaSensorDeMuda>(1);
         Registro(ambiente).TipoAntena = TipoSensorPosicao.DeadReckoningMotherboard;
         Registro(ambiente).Porta = porta;
 

@@ -12,23 +12,18 @@ public class TelaInicialTests
     private static Task<ModeloApresentacaoTelaInicialSilvicultura> Abrir(Ambiente ambiente)
     {
         _ = ambiente.Iniciar();
-        return Topo<ModeloApresentacaoTelaInicialSilvicultura>(ambiente);
+        return ambiente.Topo<ModeloApresentacaoTelaInicialSilvicultura>();
     }
 
-    private static async Task<T> Topo<T>(Ambiente ambiente)
-    {
-        await Ambiente.Esperar(() => ambiente.Navegacao.Topo is T);
-        return (T)ambiente.Navegacao.Topo;
-    }
 
     // BtnConfiguracao e a escolha na tela do shell: grava a configuração padrão do dispositivo.
     private static async Task EscolherConfiguracao(Ambiente ambiente, ModeloApresentacaoTelaInicialSilvicultura tela, int valor)
     {
         tela.BtnConfiguracao.Execute(null);
-        var selecao = await Topo<ModeloApresentacaoSelecaoConfiguracao>(ambiente);
+        var selecao = await ambiente.Topo<ModeloApresentacaoSelecaoConfiguracao>();
         await Ambiente.Esperar(() => selecao.Configuracoes.Length > 0);
         await selecao.Selecionar(valor);
-        await Topo<ModeloApresentacaoTelaInicialSilvicultura>(ambiente);
+        await ambiente.Topo<ModeloApresentacaoTelaInicialSilvicultura>();
     }
 
     [Theory]
@@ -73,11 +68,11 @@ public class TelaInicialTests
         var tela = await Abrir(ambiente);
 
         tela.BtnNavegacao.Execute(null);
-        var gerenciamento = await Topo<ModeloApresentacaoGerenciamentoTrabalho>(ambiente);
+        var gerenciamento = await ambiente.Topo<ModeloApresentacaoGerenciamentoTrabalho>();
         await gerenciamento.Selecionar("Talhão 7");
 
         // O aplicativo abre e, com a configuração padrão (0), empilha a tela do módulo.
-        await Topo<ModeloApresentacaoConfiguracao>(ambiente);
+        await ambiente.Topo<ModeloApresentacaoConfiguracao>();
         var trabalho = Assert.Single(ambiente.Maquina.Trabalhos, t => t.Nome == "Talhão 7").Identidade;
         Assert.Equal(trabalho, ambiente.Maquina.Sessoes[ambiente.Maquina.SessaoAtiva].Comando.IdentidadeTrabalho);
         var aplicativo = ambiente.Obter<ModeloApresentacaoOpcoesControladorSilvicultura>();
@@ -91,10 +86,10 @@ public class TelaInicialTests
         var tela = await Abrir(ambiente);
 
         tela.BtnNavegacao.Execute(null);
-        var gerenciamento = await Topo<ModeloApresentacaoGerenciamentoTrabalho>(ambiente);
+        var gerenciamento = await ambiente.Topo<ModeloApresentacaoGerenciamentoTrabalho>();
         await gerenciamento.Cancelar();
 
-        await Topo<ModeloApresentacaoTelaInicialSilvicultura>(ambiente);
+        await ambiente.Topo<ModeloApresentacaoTelaInicialSilvicultura>();
         await Task.Delay(50);
         Assert.Same(tela, ambiente.Navegacao.Topo);
         Assert.Null(ambiente.Maquina.Sessoes[ambiente.Maquina.SessaoAtiva].Comando.IdentidadeTrabalho);
@@ -111,16 +106,16 @@ public class TelaInicialTests
         await Ambiente.Esperar(() => tela.IsAplicativoEnabled);
 
         tela.BtnInstalar.Execute(null);
-        var instalacao = await Topo<ModeloApresentacaoTelaSelecaoInstalacaoSilvicultura>(ambiente);
+        var instalacao = await ambiente.Topo<ModeloApresentacaoTelaSelecaoInstalacaoSilvicultura>();
         instalacao.BtnDadosTrabalho.Execute(null);
-        var gerenciamento = await Topo<ModeloApresentacaoGerenciamentoTrabalho>(ambiente);
+        var gerenciamento = await ambiente.Topo<ModeloApresentacaoGerenciamentoTrabalho>();
         await gerenciamento.Selecionar("Talhão 7");
-        var dados = await Topo<ModeloApresentacaoTelaSelecaoDadosTrabalhoSilvicultura>(ambiente);
+        var dados = await ambiente.Topo<ModeloApresentacaoTelaSelecaoDadosTrabalhoSilvicultura>();
 
         dados.ComandoVoltar.Execute(null);
-        Assert.Same(instalacao, await Topo<ModeloApresentacaoTelaSelecaoInstalacaoSilvicultura>(ambiente));
+        Assert.Same(instalacao, await ambiente.Topo<ModeloApresentacaoTelaSelecaoInstalacaoSilvicultura>());
         instalacao.ComandoVoltar.Execute(null);
-        Assert.Same(tela, await Topo<ModeloApresentacaoTelaInicialSilvicultura>(ambiente));
+        Assert.Same(tela, await ambiente.Topo<ModeloApresentacaoTelaInicialSilvicultura>());
     }
 
     [Theory]
@@ -130,7 +125,7 @@ public class TelaInicialTests
     {
         using var ambiente = new Ambiente();
         var aplicativo = ambiente.Iniciar();
-        var tela = await Topo<ModeloApresentacaoTelaInicialSilvicultura>(ambiente);
+        var tela = await ambiente.Topo<ModeloApresentacaoTelaInicialSilvicultura>();
 
         (botao == "BtnVoltar" ? tela.BtnVoltar : tela.BtnGerenciar).Execute(null);
 

@@ -8,9 +8,7 @@ public record IdentidadeComponente(int Valor);
 public record IdentidadeTipoComponente(int Valor);
 
 /// <summary>Um componente conectado à eletrônica do dispositivo.</summary>
-public class Componente(IdentidadeComponente identidade, IdentidadeTipoComponente identidadeTipo)
+public class Componente(IdentidadeComponente identidade)
 {
     public IdentidadeComponente Identidade { get; } = identidade;
-
-    public IdentidadeTipoComponente IdentidadeTipo { get; } = identidadeTipo;
 }

@@ -45,7 +45,7 @@ public readonly struct Result<TValue, TError>
     public override string ToString() => sucesso ? $"{valor}" : $"{erro}";
 }
 
-/// <summary>Guarda assinaturas (IDisposable) e libera todas de uma vez; pode ser reutilizado depois.</summary>
+/// <summary>Guarda assinaturas (IDisposable) e libera todas de uma vez; pode ser reutilizado depois. Enumerável para aceitar `= []`.</summary>
 public sealed class DisposableContainer : IDisposable, IEnumerable<IDisposable>
 {
     private readonly List<IDisposable> itens = [];

@@ -141,7 +141,7 @@ public sealed partial class MaquinaSimulada
             identidades.AddRange(EntradasAnalogicas.Keys);
         else if (tipo == FabricaIdentidadeTipoComponente.SensorPosicaoPreciso && SensorPosicaoPreciso.Configurado)
             identidades.Add(SensorPosicaoPreciso.Identidade);
-        return Result<Componente[], AvisosComponente>.Success(identidades.Select(id => new Componente(id, tipo)).ToArray());
+        return Result<Componente[], AvisosComponente>.Success(identidades.Select(id => new Componente(id)).ToArray());
     }
 
     // Três formas: posição inicial, velocidades, ou as entradas dos eixos (Y, X).
@@ -199,7 +199,7 @@ public sealed partial class MaquinaSimulada
     }
 
     /// <summary>Publica uma leitura de cada entrada analógica (o que a eletrônica conectada faz periodicamente).</summary>
-    public async Task RelatarEntradasAnalogicas()
+    private async Task RelatarEntradasAnalogicas()
     {
         List<StatusEntradaAnalogicaAlterado> eventos;
         lock (trava)
