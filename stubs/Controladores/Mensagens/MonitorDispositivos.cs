@@ -39,7 +39,7 @@ public class MonitorDispositivos
     public MonitorDispositivosTrabalhandoPorAplicacao MonitorDispositivosTrabalhandoPorAplicacao { get; } = new();
 
     /// <summary>Passa a receber os alarmes do dispositivo (sem efeito se já recebe).</summary>
-    public void Iniciar()
+    private void Iniciar()
     {
         assinaturaAlarmes ??= bus.RegisterEventHandler<ApontamentoAlarmeOcorrido>(AoOcorrerAlarme);
     }
@@ -52,7 +52,7 @@ public class MonitorDispositivos
     }
 
     /// <summary>O controlador <paramref name="identidade"/> começou a trabalhar.</summary>
-    public void MostrarTrabalhando(IdentidadeDispositivoControlando identidade)
+    internal void MostrarTrabalhando(IdentidadeDispositivoControlando identidade)
     {
         Iniciar();
         var dispositivos = MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao;
@@ -62,7 +62,7 @@ public class MonitorDispositivos
     }
 
     /// <summary>O controlador <paramref name="identidade"/> parou de trabalhar.</summary>
-    public void RemoverTrabalhando(IdentidadeDispositivoControlando identidade)
+    internal void RemoverTrabalhando(IdentidadeDispositivoControlando identidade)
     {
         var dispositivos = MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao;
         var dispositivo = dispositivos.FirstOrDefault(d => Equals(d.Identidade, identidade));
