@@ -85,6 +85,44 @@ public class IrrigacaoBlocoDeValvulasTests
     }
 
     [Fact]
+    public async Task Navegacao_StatusDasSecoes_SegueAValvulaDaSecao_TambemDepoisDeReiniciar()
+    {
+        var n = default(ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas);
+        using var a = await Entrar(x => n = Navegacao(x)); // a aba antes do controlador: as seções chegam quando ele inicia
+        var controlador = n.ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas;
+
+        // Uma seção (registro novo): só a válvula 1 é dela.
+        await Sortear(n, valvula => valvula == 1);
+        Assert.Equal(new[] { true }, n.StatusDasSecoes);
+        await Sortear(n, valvula => valvula != 1);
+        Assert.Equal(new[] { false }, n.StatusDasSecoes);
+
+        var secao = controlador.StatusDasSessoes[0];
+        controlador.ComandoFinalizar.Execute(null);
+        controlador.ComandoInicializar.Execute(null);
+        await Ambiente.Esperar(() => controlador.StatusDasSessoes.Count == 1 && controlador.StatusDasSessoes[0] != secao);
+        await Sortear(n, valvula => valvula == 1);
+        Assert.Equal(new[] { true }, n.StatusDasSecoes);
+    }
+
+    // A simulação sorteia válvulas até a ligada satisfazer a condição.
+    private static Task Sortear(ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas n, Func<byte, bool> condicao) =>
+        Ambiente.Esperar(() =>
+        {
+            n.ComandoSimularEletronica.Execute(null);
+            return n.ValvulaLigadaReal == n.ValvulaLigadaSimulada && condicao(n.ValvulaLigadaReal);
+        });
+
+    [Fact]
+    public async Task Controlador_ParametrosPartemDaLarguraGuardada()
+    {
+        using var a = await Entrar(Semear);
+        var controlador = a.Obter<ModeloApresentacaoConfiguracaoIrrigacaoBlocoDeValvulas>().ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas;
+
+        Assert.Equal((1.5f, 1.5f), (controlador.Parametros.LarguraDaSecao, controlador.ParametrosEditavel.LarguraDaSecao));
+    }
+
+    [Fact]
     public async Task Navegacao_SimularEletronica_ControladorDesligado_NaoEnviaNada()
     {
         using var a = await Entrar();

@@ -180,6 +180,25 @@ public class SensorDeMudaTests
     }
 
     [Fact]
+    public async Task Gps_MoveOControlador_AOperacaoMostraAVelocidade_EDesligadoAndandoEhTranslado()
+    {
+        using var ambiente = new Ambiente();
+        var modelo = (await Abrir(ambiente)).ModeloAplicacaoControladorSilviculturaSensorDeMuda;
+        await ambiente.Obter<Bus>().Send(new AlterarSensorDigitalDePosicaoManual(ambiente.Maquina.Dispositivo, true, SensorDigitalDePosicaoSimulado.SensorDigitalDePosicao01Overflow,
+            new StatusSensorDigitalDePosicao { EstaHabilitado = false, Posicao = Ponto }));
+
+        await ambiente.Maquina.ReportarGps(-22.9, -47.06, 7.5f);
+        var operacao = ambiente.Obter<ModeloApresentacaoConfiguracaoOperacaoSensorDeMuda>(); // aberta depois: mostra o estado atual
+        Assert.Equal(7.5f, operacao.VelocidadeInformacaoGps);
+        await Task.Delay(50);
+        await ambiente.Maquina.ReportarGps(-22.9, -47.0599, 3.2f);
+
+        var status = modelo.Controlador.StatusControlador;
+        Assert.Equal((3.2f, -47.0599, 90d), (operacao.VelocidadeInformacaoGps, status.Posicao.Longitude.Value, Math.Round(status.Heading.Value)));
+        Assert.InRange(modelo.Indicadores.TempoEmTranslado.Value, 0.04f, 5f);
+    }
+
+    [Fact]
     public async Task Operacao_VelocidadeAbaixoDe1_MostraZero()
     {
         using var ambiente = new Ambiente();

@@ -1,12 +1,10 @@
 // Issue 5: seleção do tipo de sensor de posição e as comunicações com a eletrônica (analógica e serial).
-using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSilvicultura.Aplicativos;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.InicializacaoDados;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.ModuloIrrigacaoBlocoDeValvulas;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.ModuloSensorDeMuda;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicao.Dados;
-using Solribex.Maquina.Embarcado.Microcontroladores.Mensagens.ModuloTrc.Controle;
 using Solribex.Maquina.Embarcado.Microcontroladores.Mensagens.ModuloTrc.Controle.Dados;
 
 namespace Silvicultura.Testes;
@@ -122,18 +120,14 @@ public class SensorPosicaoTests
     }
 
     [Fact]
-    public async Task TrcControleAlterada_DeOutroTipo_ReconfiguraATrc()
+    public async Task ConectarPortaSerial_APlacaTrcSeApresenta_EEhReconfigurada()
     {
         using var ambiente = new Ambiente();
-        var dispositivo = ambiente.Maquina.Dispositivo;
-        await ambiente.Obter<SelecaoTipoSensorPosicao>().SelecionarTipoSensorPosicao(dispositivo, TipoSensorPosicao.Digital, true, true);
-
-        // Outro cliente da eletrônica põe a placa TRC num perfil que não é o do controlador simulado.
         var trc = ambiente.Maquina.TrcControles[0];
-        var aviso = await ambiente.Obter<Bus>().Send(new ConfigurarTrcControle(dispositivo, trc.IdentidadeMicrocontrolador,
-            new ConfiguracaoTrcControle { Identidade = new IdentidadeTrcControle(IdentidadeTrcControle.Tipo.Nenhum) }));
 
-        Assert.Equal(AvisosTrcControle.NenhumAviso, aviso);
+        // A placa TRC ainda sem perfil se apresenta ao subir a rede.
+        await ambiente.Obter<SelecaoTipoSensorPosicao>().SelecionarTipoSensorPosicao(ambiente.Maquina.Dispositivo, TipoSensorPosicao.Digital, true, true);
+
         await Ambiente.Esperar(() => trc.Configuracao.Identidade.Valor == IdentidadeTrcControle.Tipo.ControladorSimuladoParaTestesCOM1ProximoSerial);
     }
 

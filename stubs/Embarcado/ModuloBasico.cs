@@ -1,5 +1,7 @@
-// Substituto mínimo dos dados de sensores de posição e saídas a transistor da eletrônica embarcada (assembly de mensagens do produto Solribex).
+// Substituto mínimo dos dados e eventos de sensores de posição (GPS) e saídas a transistor da eletrônica embarcada (assembly de mensagens do produto Solribex).
 using Solribex.Maquina.Mensagens.ModuloEmbarcado.Componentes.Dados;
+using Solribex.Mathematics.Model.Dimensions.Speed;
+using Solribex.Mathematics.Model.Geographic;
 
 namespace Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicao.Dados
 {
@@ -14,6 +16,12 @@ namespace Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.Sensores
         Aplicativo,
         IrrigaMuda,
     }
+}
+
+namespace Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicao.Eventos
+{
+    /// <summary>Publicado a cada leitura da antena GPS do dispositivo: posição e velocidade.</summary>
+    public record LeituraGpsAlterada(Position2D Posicao, KilometrePerHour Velocidade);
 }
 
 namespace Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicaoPreciso.Dados

@@ -4,6 +4,7 @@ using Solribex.Maquina.Embarcado.Componentes.Mensagens;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.EntradasAnalogica;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.EntradasAnalogica.Dados;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.EntradasAnalogica.Eventos;
+using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicao.Eventos;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SaidasTransistor.Dados;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloPosicao.IrrigadoresDeMuda.Dados;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloPosicao.IrrigadoresDeMuda.Eventos;
@@ -193,10 +194,13 @@ public sealed partial class MaquinaSimulada
             return AvisosTrcControle.MicrocontroladorInexistente;
 
         trc.Configuracao.Identidade = mensagem.Configuracao.Identidade;
-        // O evento leva uma cópia, como a que chega pela rede: quem o recebe não altera a placa sem comando.
-        Publicar(new TrcControleAlterada(new TrcControle(trc.IdentidadeMicrocontrolador, new ConfiguracaoTrcControle { Identidade = trc.Configuracao.Identidade })));
+        Publicar(TrcAlterada(trc));
         return AvisosTrcControle.NenhumAviso;
     }
+
+    // O evento leva uma cópia, como a que chega pela rede: quem o recebe não altera a placa sem comando.
+    private static TrcControleAlterada TrcAlterada(TrcControle trc) =>
+        new(new TrcControle(trc.IdentidadeMicrocontrolador, new ConfiguracaoTrcControle { Identidade = trc.Configuracao.Identidade }));
 
     /// <summary>Publica uma leitura de cada entrada analógica (o que a eletrônica conectada faz periodicamente).</summary>
     private async Task RelatarEntradasAnalogicas()
@@ -220,11 +224,21 @@ public sealed partial class MaquinaSimulada
         var cancelamento = relatos = new CancellationTokenSource();
         _ = Task.Run(async () =>
         {
+            var primeiro = true;
             while (!cancelamento.IsCancellationRequested)
             {
                 await Task.Delay(IntervaloRelatos);
-                if (!cancelamento.IsCancellationRequested)
-                    await RelatarEntradasAnalogicas();
+                if (cancelamento.IsCancellationRequested) break;
+                // No primeiro relato depois de a rede subir, cada placa TRC se apresenta.
+                if (primeiro)
+                {
+                    primeiro = false;
+                    TrcControleAlterada[] placas;
+                    lock (trava) placas = TrcControles.Select(TrcAlterada).ToArray();
+                    foreach (var placa in placas)
+                        await bus.Publish(placa);
+                }
+                await RelatarEntradasAnalogicas();
             }
         });
     }
@@ -236,6 +250,10 @@ public sealed partial class MaquinaSimulada
         relatos = null;
         Conectada = false;
     }
+
+    /// <summary>Uma leitura da antena GPS do dispositivo: posição (graus) e velocidade (km/h).</summary>
+    public Task ReportarGps(double latitude, double longitude, float quilometrosPorHora) =>
+        bus.Publish(new LeituraGpsAlterada(new Position2D(new(latitude), new(longitude)), new KilometrePerHour(quilometrosPorHora)));
 
     /// <summary>Uma ocorrência do alarme N agora, no dispositivo (completa e resumida).</summary>
     public async Task ReportarAlarme(int numeroAlarme)

@@ -38,6 +38,7 @@ public class ModeloApresentacaoConfiguracaoOperacaoMarcadorDeCovas : Presentatio
    {
       ModeloAplicacaoControladorSilviculturaMarcadorDeCovas = modeloAplicacaoControladorSilviculturaMarcadorDeCovas;
       ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.PropertyChanged += EventoInformacaoGpsOnPropertyChanged;
+      EventoInformacaoGpsOnPropertyChanged(this, new PropertyChangedEventArgs(nameof(ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador.StatusControlador)));
    }
    protected override Task OnRunStarting(Void input)
    {

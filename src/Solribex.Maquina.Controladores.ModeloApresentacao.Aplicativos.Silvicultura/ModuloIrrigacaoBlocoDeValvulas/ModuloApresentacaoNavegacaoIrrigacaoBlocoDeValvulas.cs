@@ -265,6 +265,18 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
         disposable = new DisposableContainer(
             Bus.RegisterEventHandler<StatusIrrigadorDeMudaAlterado>(EventoStatusIrrigadorDeMudaAlterado)
         );
+        CarregarStatusDasSecoes();
+    }
+
+    private void CarregarStatusDasSecoes()
+    {
+        var statusDasSessoes = ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.StatusDasSessoes;
+        StatusDasSecoes.Clear();
+        for (int i = 0; i < statusDasSessoes.Count; i++)
+        {
+            StatusDasSecoes.Add(statusDasSessoes[i].Status);
+            statusDasSessoes[i].PropertyChanged += ConfiguracaoSecao_PropertyTrocada(i, $"secao{i}");
+        }
     }
 
     protected override Task OnRunStarting(Void input)
@@ -366,6 +378,7 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
                             dispositivo.ColecaoTelemetriaIntermitente.Legenda = legendaTelemetriaIntermitente;
                             dispositivo.ColecaoTelemetriaIntermitenteResumida.Legenda = legendaTelemetriaIntermitente;
                         }
+                        CarregarStatusDasSecoes();
                     }
                     break;
 

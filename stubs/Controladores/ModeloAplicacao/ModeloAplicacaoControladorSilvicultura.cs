@@ -6,6 +6,7 @@ using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.TiposControlador;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Controladores.ModeloAplicacao.Geral;
+using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicao.Eventos;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.TrabalhosPorAplicacao.Dados;
 using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados;
 using Solribex.Maquina.Mensagens.ModuloControlador.TiposControlador.Dados;
@@ -21,7 +22,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Silvicultura;
 
 /// <summary>
 /// O controlador de um tipo de aplicação de Silvicultura na sessão do dispositivo: inicia-o a partir do
-/// DispositivoControlando guardado, acompanha os eventos de estado da eletrônica e acumula os indicadores.
+/// DispositivoControlando guardado, acompanha os eventos de estado da eletrônica e as leituras do GPS e acumula os indicadores.
 /// </summary>
 public abstract class ModeloAplicacaoControladorSilvicultura : ModeloAplicacaoControlador
 {
@@ -99,7 +100,7 @@ public abstract class ModeloAplicacaoControladorSilvicultura : ModeloAplicacaoCo
         ExibirBarraNavegacao = exibirBarraNavegacao;
     }
 
-    /// <summary>Assina no Bus o evento de estado do componente deste controlador.</summary>
+    /// <summary>Ao iniciar o controlador: assina no Bus o evento de estado do componente deste controlador.</summary>
     protected abstract IDisposable AssinarEventos();
 
     /// <summary>
@@ -160,8 +161,15 @@ public abstract class ModeloAplicacaoControladorSilvicultura : ModeloAplicacaoCo
         componenteHabilitado = true;
         // O controlador fica ligado enquanto executa; as leituras da eletrônica mudam posição, velocidade e indicadores.
         Controlador = new Controlador(Identidade, new ConfiguracaoControlador(sessaoDeTrabalho), new StatusControlador { Status = true });
-        assinatura = AssinarEventos();
+        assinatura = new DisposableContainer(AssinarEventos(), Bus.RegisterEventHandler<LeituraGpsAlterada>(AoLerGps));
         monitorDispositivos.MostrarTrabalhando(Identidade);
+    }
+
+    // A antena GPS move o controlador; ligado ou não, o componente fica como a sua última leitura o deixou.
+    private Task AoLerGps(LeituraGpsAlterada leitura, CancellationToken cancelamento)
+    {
+        AtualizarStatus(componenteHabilitado, status => status with { Posicao = leitura.Posicao, Velocidade = leitura.Velocidade });
+        return Task.CompletedTask;
     }
 
     private void Finalizar()

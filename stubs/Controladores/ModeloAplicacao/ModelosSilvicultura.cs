@@ -102,7 +102,10 @@ public class ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas : Mo
     public IReadOnlyList<ConfiguracaoSecao> StatusDasSessoes => Controlador?.ConfiguracaoControlador.SessaoDeTrabalho.Secoes ?? [];
 
     protected override IDisposable AssinarEventos()
-        => Bus.RegisterEventHandler<StatusIrrigadorDeMudaAlterado>((evento, _) =>
+    {
+        // Ao iniciar, os parâmetros partem da largura guardada da seção.
+        Parametros.LarguraDaSecao = ParametrosEditavel.LarguraDaSecao = (float?)StatusDasSessoes.FirstOrDefault()?.Largura.Value;
+        return Bus.RegisterEventHandler<StatusIrrigadorDeMudaAlterado>((evento, _) =>
         {
             var leitura = evento.StatusIrrigadorDeMuda;
             var secoes = StatusDasSessoes;
@@ -111,6 +114,7 @@ public class ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas : Mo
             AtualizarStatus(leitura.EstaHabilitado, status => status with { Posicao = leitura.PosicaoFinal, Velocidade = leitura.Velocidade });
             return Task.CompletedTask;
         });
+    }
 }
 
 /// <summary>Subsolagem: só o ciclo de vida do controlador (a eletrônica não tem componente dele).</summary>

@@ -52,6 +52,7 @@ public class ModeloApresentacaoConfiguracaoOperacaoSensorDeMudaSimulado : Presen
     {
         ModeloAplicacaoControladorSilviculturaSensorDeMuda = modeloAplicacaoControladorSilviculturaSensorDeMuda;
         ModeloAplicacaoControladorSilviculturaSensorDeMuda.PropertyChanged += EventoInformacaoGpsOnPropertyChanged;
+        EventoInformacaoGpsOnPropertyChanged(this, new PropertyChangedEventArgs(nameof(ModeloAplicacaoControladorSilviculturaSensorDeMuda.Controlador.StatusControlador)));
     } 
 
     #endregion Public Constructors

@@ -23,6 +23,7 @@ public class ModeloApresentacaoConfiguracaoOperacaoIrrigacaoBlocoDeValvulas
         ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas =
             modeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas;
         ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.PropertyChanged += EventoInformacaoGpsOnPropertyChanged;
+        EventoInformacaoGpsOnPropertyChanged(this, new global::System.ComponentModel.PropertyChangedEventArgs(nameof(ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.StatusControlador)));
     }
 
     public ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas

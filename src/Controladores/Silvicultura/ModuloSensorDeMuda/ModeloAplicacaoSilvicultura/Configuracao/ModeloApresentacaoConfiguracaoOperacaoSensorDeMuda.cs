@@ -20,6 +20,7 @@ public class ModeloApresentacaoConfiguracaoOperacaoSensorDeMuda : PresentationMo
     {
         ModeloAplicacaoControladorSilviculturaSensorDeMuda = modeloAplicacaoControladorSilviculturaSensorDeMuda;
         ModeloAplicacaoControladorSilviculturaSensorDeMuda.PropertyChanged += EventoInformacaoGpsOnPropertyChanged;
+        EventoInformacaoGpsOnPropertyChanged(this, new PropertyChangedEventArgs("StatusControlador"));
     }
 
     public ModeloAplicacaoControladorSilviculturaSensorDeMuda ModeloAplicacaoControladorSilviculturaSensorDeMuda
