@@ -32,7 +32,7 @@ public static class Program
             Console.WriteLine("Erro ao iniciar: " + Tela.Mensagem(e));
             return;
         }
-        Console.WriteLine("Comandos: <Comando> | <Metodo> [args] | Nome=valor | abrir <Tipo> | voltar-topo | alarme <N> | sair");
+        Console.WriteLine("Comandos: <Comando> | <Metodo> [args] | Nome=valor | Nome.Sub | abrir <Tipo> | voltar-topo | alarme <N> | gps <lat> <lon> <km/h> | sair");
         await new Tela(provider).Executar(Console.In);
         try { (provider as IDisposable)?.Dispose(); } catch (Exception e) { Console.WriteLine("Erro ao encerrar: " + Tela.Mensagem(e)); }
     }
@@ -83,12 +83,20 @@ public sealed class Tela
         else if (palavras[0] == "abrir" && palavras.Length > 1) Abrir(palavras[1]);
         else if (palavras[0] == "alarme" && palavras.Length > 1 && int.TryParse(palavras[1], out var numero))
             await provider.GetRequiredService<MaquinaSimulada>().ReportarAlarme(numero);
+        else if (palavras[0] == "gps" && palavras.Length > 3)
+            await provider.GetRequiredService<MaquinaSimulada>().ReportarGps(double.Parse(palavras[1], CultureInfo.InvariantCulture),
+                double.Parse(palavras[2], CultureInfo.InvariantCulture), float.Parse(palavras[3], CultureInfo.InvariantCulture));
         else if (modelo == null) Console.WriteLine("nenhuma tela aberta");
         else if (igual > 0 && !linha[..igual].Contains(' ')) Atribuir(modelo, linha[..igual].Trim(), linha[(igual + 1)..].Trim());
         else if (Propriedades(modelo.GetType()).FirstOrDefault(p => Mesmo(p.Name, palavras[0]) && typeof(ICommand).IsAssignableFrom(p.PropertyType)) is { } comando)
             ((ICommand)comando.GetValue(modelo))?.Execute(null);
         else if (Metodos(modelo.GetType()).Where(m => Mesmo(m.Name, palavras[0])).ToList() is { Count: > 0 } sobrecargas)
             await Invocar(modelo, sobrecargas, palavras[1..]);
+        else if (palavras.Length == 1 && Propriedades(modelo.GetType()).Any(p => Mesmo(p.Name, linha.Split('.')[0])))
+        {
+            var (alvo, propriedade) = Resolver(modelo, linha);
+            Console.WriteLine($"{linha} = {Valor(propriedade.GetValue(alvo))}");
+        }
         else Console.WriteLine("comando desconhecido");
     }
 
@@ -123,8 +131,10 @@ public sealed class Tela
         foreach (var p in propriedades.Where(p => !typeof(ICommand).IsAssignableFrom(p.PropertyType)))
         {
             string valor;
-            try { valor = Valor(p.GetValue(modelo)); } catch (Exception e) { valor = "<erro: " + Mensagem(e) + ">"; }
-            Console.WriteLine($"  {p.Name} = {(valor.Length > 200 ? valor[..200] + "..." : valor)}");
+            object bruto = null;
+            try { valor = Valor(bruto = p.GetValue(modelo)); } catch (Exception e) { valor = "<erro: " + Mensagem(e) + ">"; }
+            // Os itens de uma coleção aparecem por inteiro; outro valor longo é cortado.
+            Console.WriteLine($"  {p.Name} = {(valor.Length > 200 && bruto is string or not IEnumerable ? valor[..200] + "..." : valor)}");
         }
         var comandos = propriedades.Where(p => typeof(ICommand).IsAssignableFrom(p.PropertyType)).Select(p => p.Name).ToList();
         if (comandos.Count > 0) Console.WriteLine("  Comandos: " + string.Join(", ", comandos));
@@ -187,6 +197,8 @@ public sealed class Tela
             if (modelo == null) continue;
             tipo.GetMethod("SetMonitorDispositivos", new[] { typeof(MonitorDispositivos) })
                 ?.Invoke(modelo, new[] { provider.GetService(typeof(MonitorDispositivos)) });
+            // Como a view da aba ao ser mostrada (os relatórios carregam assim).
+            tipo.GetMethod("RunOnRunStarting", Type.EmptyTypes)?.Invoke(modelo, null);
             aba = modelo;
             return;
         }
@@ -197,6 +209,14 @@ public sealed class Tela
 
     private static void Atribuir(object modelo, string caminho, string texto)
     {
+        var (alvo, propriedade) = Resolver(modelo, caminho);
+        if (!propriedade.CanWrite || propriedade.SetMethod?.IsPublic != true) throw new InvalidOperationException($"{propriedade.Name} é somente leitura");
+        propriedade.SetValue(alvo, Converter(texto, propriedade.PropertyType));
+    }
+
+    // "Nome.Sub.Outro": o objeto que tem a última propriedade do caminho, e ela.
+    private static (object, PropertyInfo) Resolver(object modelo, string caminho)
+    {
         var nomes = caminho.Split('.');
         var alvo = modelo;
         PropertyInfo propriedade = null;
@@ -206,8 +226,7 @@ public sealed class Tela
             propriedade = Propriedades(alvo.GetType()).FirstOrDefault(p => Mesmo(p.Name, nomes[i]))
                           ?? throw new InvalidOperationException($"propriedade '{nomes[i]}' não encontrada");
         }
-        if (!propriedade.CanWrite || propriedade.SetMethod?.IsPublic != true) throw new InvalidOperationException($"{propriedade.Name} é somente leitura");
-        propriedade.SetValue(alvo, Converter(texto, propriedade.PropertyType));
+        return (alvo, propriedade);
     }
 
     private static bool Simples(Type tipo)
@@ -235,7 +254,15 @@ public sealed class Tela
         if (valor is string s) return "\"" + s + "\"";
         if (valor is not IEnumerable colecao) return valor.ToString();
         var itens = colecao.Cast<object>().ToList();
-        return $"[{itens.Count}] " + string.Join("; ", itens.Take(10).Select(x => x?.ToString() ?? "null")) + (itens.Count > 10 ? "; ..." : "");
+        return $"[{itens.Count}] " + string.Join("; ", itens.Take(10).Select(Item)) + (itens.Count > 10 ? "; ..." : "");
+    }
+
+    // Um item como a view o mostra: pelo seu ToString, ou, sem ele, pelas suas propriedades públicas.
+    private static string Item(object item)
+    {
+        if (item == null) return "null";
+        if (item.GetType().GetMethod("ToString", Type.EmptyTypes)!.DeclaringType != typeof(object)) return item.ToString();
+        return string.Join(", ", Propriedades(item.GetType()).Select(p => p.Name + " = " + Valor(p.GetValue(item))));
     }
 
     private static bool Mesmo(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
