@@ -57,9 +57,10 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicul
 
         public void SetMonitorDispositivos(MonitorDispositivos monitorDispositivos)
         {
+            if (MonitorDispositivos != null)
+                MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -=
+                    OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
             MonitorDispositivos = monitorDispositivos;
-            MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -=
-                OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
             MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged +=
                 OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
         }
@@ -141,7 +142,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicul
         private Task RunInBackground(Action action)
         {
             stopWatchOcultarMenu.Start();
-            while (true)
+            while (stopWatchOcultarMenu.IsRunning)
             {
                 if (stopWatchOcultarMenu.Elapsed.Seconds <= CloseMenuInSeconds)
                 {

@@ -25,12 +25,15 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos
 		protected ModeloApresentacaoConfiguracao(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizationContext, NavigationController navigationController, MonitorDispositivos monitorDispositivos, ModeloAplicacaoControlador modeloAplicacaoControlador, object complemento1, object complemento2, object complemento3)
 		{
 			Bus = bus;
+			MessageDialog = messageDialog;
 			NavigationController = navigationController;
 			MonitorDispositivos = monitorDispositivos;
 			this.modeloAplicacaoControlador = (ModeloAplicacaoControladorSilvicultura)modeloAplicacaoControlador;
 		}
 
 		protected Bus Bus { get; }
+
+		protected MessageDialog MessageDialog { get; }
 
 		protected NavigationController NavigationController { get; }
 

@@ -58,7 +58,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicul
                 await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(sessaoDoDispositivo.Identidade.IdentidadeDispositivo, TipoSensorPosicao, true, true);
             else
                 await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(disp,
-                    disp.Parametros.TipoAntena.Value != TipoSensorPosicao.DeadReckoningMotherboard
+                    disp.Parametros.TipoAntena != null && disp.Parametros.TipoAntena.Value != TipoSensorPosicao.DeadReckoningMotherboard
                         ? disp.Parametros.TipoAntena.Value
                         : tipoSensor, true, true);
 
@@ -100,6 +100,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicul
                 else
                 {
                     Debug.WriteLine("Erro ao Obter ou inicializar {0}", error);
+                    await MessageDialog.ShowAsync(error.ToString(), "Erro ao Obter ou inicializar", EventLevel.Error).WithSync();
                 }
             }
         }
@@ -111,11 +112,18 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicul
 
 
             AvisosComponenteSimulado avisoSimulador = await Bus.Send(new AlterarSensorDigitalDePosicaoManual(ModeloAplicacaoControladorSilviculturaSensorDeMudaSimulado.Identidade.IdentidadeDispositivo,true, identidade, new StatusSensorDigitalDePosicao())).NoSync();
+            if (avisoSimulador != AvisosComponenteSimulado.Nenhum)
+            {
+                await MessageDialog.ShowAsync(avisoSimulador.ToString(), "Erro ao Alterar Componente Simulado", EventLevel.Error).WithSync();
+                return;
+            }
             var ident = FabricaIdentidadeComponente.IdetidadeComponente(identidade);
             DispositivoControlando!.Secoes[0].ComponenteTeorico0.IdentidadeComponente = ident;
 
 
             AvisosDispositivoControlando retorno = await RepositorioDispositivoControlandoSilvicultura.Alterar(Bus, ModeloAplicacaoControladorSilviculturaSensorDeMudaSimulado.Identidade.IdentidadeDispositivo, DispositivoControlando);
+            if (retorno != AvisosDispositivoControlando.Nenhum)
+                await MessageDialog.ShowAsync(retorno.ToString(), "Erro ao Alterar Dispositivo Controlando", EventLevel.Error).WithSync();
 
         }
 

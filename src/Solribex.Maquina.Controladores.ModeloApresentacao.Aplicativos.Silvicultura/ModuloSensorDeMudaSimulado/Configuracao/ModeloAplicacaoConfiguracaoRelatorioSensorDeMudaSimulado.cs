@@ -156,7 +156,11 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioSensorDeMudaSimulado
 
             var retornoObterTodosAlarmes = await bus.Send(comandoObterTodosAlarmes).WithSync();
 
-            if (!retornoObterTodosAlarmes.TryGetValue(out var alarmes, out _)) return;
+            if (!retornoObterTodosAlarmes.TryGetValue(out var alarmes, out var erros))
+            {
+                await messageDialog.ShowAsync(erros.ToString(), "Erro ao Obter Alarmes", EventLevel.Error).WithSync();
+                return;
+            }
             ListaAlarmes.AddRange(alarmes.Itens.ToArray());
         }
 

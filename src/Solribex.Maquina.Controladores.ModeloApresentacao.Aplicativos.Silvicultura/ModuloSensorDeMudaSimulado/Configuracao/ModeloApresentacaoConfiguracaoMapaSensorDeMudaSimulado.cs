@@ -80,10 +80,11 @@ public class ModeloApresentacaoConfiguracaoMapaSensorDeMudaSimulado:Presentation
 
     public void SetMonitorDispositivos(MonitorDispositivos monitorDispositivos)
     {
+        if (MonitorDispositivos != null)
+            MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
         MonitorDispositivos = monitorDispositivos;
         if (MonitorDispositivos != null)
         {
-            MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
             MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged += OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
           
         }

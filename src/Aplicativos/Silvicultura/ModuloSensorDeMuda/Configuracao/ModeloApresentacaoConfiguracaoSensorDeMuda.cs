@@ -209,6 +209,8 @@ public class ModeloApresentacaoConfiguracaoSensorDeMuda : PresentationModelBase<
 				else
 					reinicializarSecoes = true;
 			}
+			else
+				await messageDialog.ShowAsync(avisosDispostivoControlando.ToString()!, "Erro Trocando Deslocamento").WithSync();
 		}
 
 		if (reinicializarSecoes)

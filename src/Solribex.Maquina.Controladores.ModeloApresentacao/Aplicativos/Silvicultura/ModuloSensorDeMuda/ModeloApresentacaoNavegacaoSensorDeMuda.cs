@@ -129,8 +129,9 @@ public class ModuloApresentacaoNavegacaoSensorDeMuda : PresentationModelBase<Voi
 
     public void SetMonitorDispositivos(MonitorDispositivos monitorDispositivos)
     {
+        if (MonitorDispositivos is not null)
+            MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
         MonitorDispositivos = monitorDispositivos;
-        MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
         MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged += OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
     }
 
@@ -223,7 +224,7 @@ public class ModuloApresentacaoNavegacaoSensorDeMuda : PresentationModelBase<Voi
     {
         stopWatchOcultarMenu.Start();
 
-        while (true)
+        while (stopWatchOcultarMenu.IsRunning)
         {
             if (stopWatchOcultarMenu.Elapsed.Seconds <= CloseMenuInSeconds)
                 continue;

@@ -73,7 +73,7 @@ public class ModeloApresentacaoSilviculturaSensorDeMuda : ModeloApresentacaoConf
         else
             await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(            
             disp,
-            disp.Parametros.TipoAntena!.Value != TipoSensorPosicao.Nenhum ? disp.Parametros.TipoAntena!.Value : tipoSensor,
+            disp.Parametros.TipoAntena != null && disp.Parametros.TipoAntena!.Value != TipoSensorPosicao.Nenhum ? disp.Parametros.TipoAntena!.Value : tipoSensor,
             permitirSeleciona: true,
             automaticoEmCasoDeUnicoSelecionavel: true)
             .WithSync();
@@ -116,6 +116,7 @@ public class ModeloApresentacaoSilviculturaSensorDeMuda : ModeloApresentacaoConf
             else
             {
                 Debug.WriteLine("Erro ao Obter ou inicializar {0}", error);
+                await MessageDialog.ShowAsync(error.ToString(), "Erro ao Obter ou inicializar", Presentation.View.EventLevel.Error).WithSync();
             }
         }
     }
@@ -130,12 +131,19 @@ public class ModeloApresentacaoSilviculturaSensorDeMuda : ModeloApresentacaoConf
                 identidade,
                 new Embarcado.Componentes.Mensagens.ModuloPosicao.SensoresDigitaisDePosicao.Dados.StatusSensorDigitalDePosicao()))
             .NoSync();
+        if (avisoSimulador != AvisosComponenteSimulado.Nenhum)
+        {
+            await MessageDialog.ShowAsync(avisoSimulador.ToString(), "Erro ao Alterar Componente Simulado", Presentation.View.EventLevel.Error).WithSync();
+            return;
+        }
         var ident = IdetidadeComponente(identidade);
         this.DispositivoControlando.Secoes[0].ComponenteTeorico0.IdentidadeComponente = ident;
         var result = await RepositorioDispositivoControlandoSilvicultura.Alterar(
             Bus, 
             ModeloAplicacaoControladorSilviculturaSensorDeMuda.Identidade.IdentidadeDispositivo,
             DispositivoControlando).WithSync();
+        if (result != default)
+            await MessageDialog.ShowAsync(result.ToString(), "Erro ao Alterar Dispositivo Controlando", Presentation.View.EventLevel.Error).WithSync();
     }
     async Task<DispositivoAplicativo<ParametrosAplicativoSilvicultura>?> TaskObterDispositivoAplicativo()
     {

@@ -165,8 +165,9 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioSensorDeMuda
 
             if (!retornoObterTodosAlarmes.TryGetValue(
                     out PaginaResultado<Alarme> alarmes,
-                    out AvisosAlarme _))
+                    out AvisosAlarme erros))
             {
+                await messageDialog.ShowAsync(erros.ToString(), "Erro ao Obter Alarmes", EventLevel.Error).WithSync();
                 return;
             }
 

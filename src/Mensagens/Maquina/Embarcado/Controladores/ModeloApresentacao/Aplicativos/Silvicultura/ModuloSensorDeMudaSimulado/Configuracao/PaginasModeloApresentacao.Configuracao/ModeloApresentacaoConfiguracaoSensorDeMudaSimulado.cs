@@ -184,6 +184,10 @@ public class ModeloApresentacaoConfiguracaoSensorDeMudaSimulado : PresentationMo
                 }
                 recarregar = true;
             }
+            else
+            {
+                await messageDialog.ShowAsync(exception.ToString(), "Erro Trocando Deslocamento", EventLevel.Error).WithSync();
+            }
         }
 
         if (recarregar)
