@@ -79,6 +79,23 @@ public class TelaInicialTests
         Assert.Equal(trabalho, aplicativo.SessaoDoDispositivo.Comando.IdentidadeTrabalho);
     }
 
+    // Issue 20: dois toques seguidos no botão abrem a tela de trabalhos uma vez só.
+    [Fact]
+    public async Task BtnNavegacao_DoisToquesSeguidos_EmpilhamUmaSoTela()
+    {
+        using var ambiente = new Ambiente();
+        var tela = await Abrir(ambiente);
+        var empilhadas = 0;
+        ambiente.Navegacao.TopoAlterado += (_, _) => empilhadas += ambiente.Navegacao.Topo is ModeloApresentacaoGerenciamentoTrabalho ? 1 : 0;
+
+        tela.BtnNavegacao.Execute(null);
+        tela.BtnNavegacao.Execute(null);
+
+        await ambiente.Topo<ModeloApresentacaoGerenciamentoTrabalho>();
+        await Task.Delay(50);
+        Assert.Equal(1, empilhadas);
+    }
+
     [Fact]
     public async Task BtnNavegacao_SemTrabalhoEscolhido_NadaMais()
     {

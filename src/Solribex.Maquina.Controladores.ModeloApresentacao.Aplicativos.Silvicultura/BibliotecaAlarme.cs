@@ -16,7 +16,7 @@ public class BibliotecaAlarme
 
 		Data = DataOcorrencia.Day.ToString() + " / " + DataOcorrencia.Month.ToString() + " / " + DataOcorrencia.Year.Value.ToString();
 
-		Hora = DataOcorrencia.Hour.ToString() + " : " + DataOcorrencia.Minute.ToString();
+		Hora = DataOcorrencia.Hour.ToString() + " : " + DataOcorrencia.Minute.ToString("00");
 	}
 
 	public BibliotecaAlarme(IdentidadeAlarme identidade, TraducoesNome traducoesNome, CoarseSolribexEpochDateTime dataHora)
@@ -29,7 +29,7 @@ public class BibliotecaAlarme
 
 		Data = DataOcorrencia.Day.ToString() + " / " + DataOcorrencia.Month.ToString() + " / " + DataOcorrencia.Year.Value.ToString();
 
-		Hora = DataOcorrencia.Hour.ToString() + " : " + DataOcorrencia.Minute.ToString();
+		Hora = DataOcorrencia.Hour.ToString() + " : " + DataOcorrencia.Minute.ToString("00");
 	}
 
 	public IdentidadeAlarme IdentidadeAlarme { get; set; }

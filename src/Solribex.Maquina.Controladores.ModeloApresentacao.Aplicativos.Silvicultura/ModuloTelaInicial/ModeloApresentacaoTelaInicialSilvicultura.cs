@@ -295,7 +295,7 @@ public class ModeloApresentacaoTelaInicialSilvicultura : PresentationModelBase<V
 		}
 	}
 
-	async void TaskBtnNavegacao()
+	async Task TaskBtnNavegacao()
 	{
 		if (identidadeSessaoDoDispositivo == null) return;
 
@@ -324,12 +324,12 @@ public class ModeloApresentacaoTelaInicialSilvicultura : PresentationModelBase<V
 		}
 	}
 
-	void TaskBtnGerenciar()
+	async Task TaskBtnGerenciar()
 	{
-		navigationController.PopAsync(this);
+		await navigationController.PopAsync(this).WithSync();
 	}
 
-	async void TaskBtnInstalar()
+	async Task TaskBtnInstalar()
 	{
 		if (identidadTipoControlador != null)
 		{
@@ -337,7 +337,7 @@ public class ModeloApresentacaoTelaInicialSilvicultura : PresentationModelBase<V
 		}
 	}
 
-	async void TaskBtnConfiguracao()
+	async Task TaskBtnConfiguracao()
 	{
 		if (identidadeSessaoDoDispositivo == null) return;
         await navigationController.PushAsync(fabricaApresentacaoTelaSelecaoConfiguracao.Create(), Apresentacao.ModeloApresentacao.GerenciarAplicativo.TipoAplicativo.Silvicultura).WithSync();

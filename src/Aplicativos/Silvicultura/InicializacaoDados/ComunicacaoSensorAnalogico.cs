@@ -147,7 +147,9 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao
 
                 var aviso = await Bus.Send(new AlterarSensorPosicaoPrecisoAnalogico(IdentidadeDispositivo, VelocidadeLinear, VelocidadeAngular));
 
-                aviso = await Bus.Send(new AlterarSensorPosicaoPrecisoAnalogico(IdentidadeDispositivo, EntradaAnalogicaEixoY.Identidade, EntradaAnalogicaEixoX.Identidade));
+                var avisoEixos = await Bus.Send(new AlterarSensorPosicaoPrecisoAnalogico(IdentidadeDispositivo, EntradaAnalogicaEixoY.Identidade, EntradaAnalogicaEixoX.Identidade));
+                if (aviso == 0)
+                    aviso = avisos != 0 ? avisos : avisoEixos;
 
                 if (aviso != 0)
                 {
