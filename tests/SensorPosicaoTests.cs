@@ -132,6 +132,22 @@ public class SensorPosicaoTests
     }
 
 
+    // Issues 19 e 21: um registro do aplicativo sem tipo de antena gravado segue com o tipo padrão do módulo.
+    [Theory]
+    [InlineData(1, TipoSensorPosicao.Digital)]
+    [InlineData(2, TipoSensorPosicao.AntenaGPS)]
+    [InlineData(3, TipoSensorPosicao.Aplicativo)]
+    public async Task InitializeSensorPosicao_SemTipoDeAntenaGravado_GravaOPadraoDoModulo(int configuracao, TipoSensorPosicao padrao)
+    {
+        using var ambiente = new Ambiente();
+        dynamic modulo = await ambiente.AbrirModulo<ModeloApresentacaoConfiguracaoSilvicultura>(configuracao);
+        Registro(ambiente).TipoAntena = null;
+
+        modulo.InitializeSensorPosicao();
+
+        await Ambiente.Esperar(() => Registro(ambiente).TipoAntena == padrao && modulo.DispositivoControlando != null);
+    }
+
     // O dispositivo já tem gravado o sensor analógico da placa-mãe (e a porta): o módulo segue pelo registro.
     private static async Task<(ComunicacaoSensorAnalogico, Func<int>)> LigarAnalogico(Ambiente ambiente, string porta)
     {

@@ -49,7 +49,7 @@ public partial class ModeloApresentacaoConfiguracaoMarcadorDeCovas
       {
          var resultDispositivoControlando = await RepositorioDispositivoControlandoSilvicultura.Obter(
             bus, identidadeDispositivo, identidadeDispositivo, tipoControlador).NoSync();
-         if (resultDispositivoControlando.TryGetValue(out var dispositivoControlando, out _))
+         if (resultDispositivoControlando.TryGetValue(out var dispositivoControlando, out var avisosObter))
          {
             dispositivoControlando.Deslocamento = new(MetreGpsAteOSensorX, MetreGpsAteOSensorY);
 
@@ -62,6 +62,10 @@ public partial class ModeloApresentacaoConfiguracaoMarcadorDeCovas
             }
 
             reiniciarControlador = true;
+         }
+         else
+         {
+            await messageDialog.ShowAsync(avisosObter.ToString(), "Erro Trocando Deslocamento", EventLevel.Error).WithSync();
          }
       }
 

@@ -118,9 +118,10 @@ public class ModuloApresentacaoNavegacaoMarcadorDeCovas : PresentationModelBase<
     
     public void SetMonitorDispositivos(MonitorDispositivos monitorDispositivos)
     {
+        if (MonitorDispositivos is not null)
+            MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao
+                .CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
         MonitorDispositivos = monitorDispositivos;
-        MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao
-            .CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
         MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao
             .CollectionChanged += OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
     }
@@ -189,7 +190,7 @@ public class ModuloApresentacaoNavegacaoMarcadorDeCovas : PresentationModelBase<
     private Task RunInBackground(Action action)
     {
         this.stopWatchOcultarMenu.Start();
-        while(true)
+        while(this.stopWatchOcultarMenu.IsRunning)
         {
             if (this.stopWatchOcultarMenu.Elapsed.Seconds <= CloseMenuInSeconds)
                 continue;

@@ -57,8 +57,9 @@ public class ModeloApresentacaoConfiguracaoMapaMarcadorDeCovas : PresentationMod
 
     public void SetMonitorDispositivos(MonitorDispositivos monitorDispositivos)
     {
+        if (MonitorDispositivos is not null)
+            MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
         MonitorDispositivos = monitorDispositivos;
-        MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
         MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged += OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
     }
 

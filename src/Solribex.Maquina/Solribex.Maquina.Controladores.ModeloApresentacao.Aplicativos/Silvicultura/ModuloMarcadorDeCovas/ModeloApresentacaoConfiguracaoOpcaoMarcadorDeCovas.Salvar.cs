@@ -46,7 +46,7 @@ public partial class ModeloApresentacaoConfiguracaoOpcaoMarcadorDeCovas
         {
             var resultadoObter = await RepositorioDispositivoControlandoSilvicultura.Obter(
                 this.bus, identidadeDispositivo, identidadeDispositivo, tipoControlador).NoSync();
-            if (resultadoObter.TryGetValue(out var dispositivoControlando, out _))
+            if (resultadoObter.TryGetValue(out var dispositivoControlando, out var avisosObter))
             {
                 dispositivoControlando.Deslocamento = new(this.MetreGpsAteOSensorX, this.MetreGpsAteOSensorY);
                 var resultadoAlterar = await RepositorioDispositivoControlandoSilvicultura.Alterar(this.bus, identidadeDispositivo, dispositivoControlando).NoSync();
@@ -58,6 +58,8 @@ public partial class ModeloApresentacaoConfiguracaoOpcaoMarcadorDeCovas
                 }
                 reiniciarControlador = true;
             }
+            else
+                await this.messageDialog.ShowAsync(avisosObter.ToString(), "Erro Trocando Deslocamento").WithSync();
         }
 
         if (reiniciarControlador)

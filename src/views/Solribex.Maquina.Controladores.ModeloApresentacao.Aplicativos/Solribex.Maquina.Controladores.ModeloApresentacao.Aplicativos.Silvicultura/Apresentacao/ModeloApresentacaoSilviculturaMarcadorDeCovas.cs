@@ -92,7 +92,7 @@ public class ModeloApresentacaoSilviculturaMarcadorDeCovas
                 TipoSensorPosicao, true, true);
         else
             await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(disp,
-                disp.Parametros.TipoAntena.Value != TipoSensorPosicao.Manual
+                disp.Parametros.TipoAntena != null && disp.Parametros.TipoAntena.Value != TipoSensorPosicao.Manual
                     ? disp.Parametros.TipoAntena.Value
                     : tipoSensor, true, true);
         await TaskDispositivoControlando();
@@ -135,6 +135,7 @@ public class ModeloApresentacaoSilviculturaMarcadorDeCovas
             else
             {
                 System.Diagnostics.Debug.WriteLine("Erro ao Obter ou inicializar {0}", error);
+                await MessageDialog.ShowAsync(error.ToString(), "Erro ao Obter ou inicializar", EventLevel.Error).WithSync();
             }
         }
     }
@@ -148,14 +149,17 @@ public class ModeloApresentacaoSilviculturaMarcadorDeCovas
             new StatusMarcadorDePosicao())).NoSync();
         if (avisoSimulador != AvisosComponenteSimulado.Sucesso)
         {
+            await MessageDialog.ShowAsync(avisoSimulador.ToString(), "Erro ao Alterar Componente Simulado", EventLevel.Error).WithSync();
             return;
         }
 
         IdentidadeComponente ident = FabricaIdentidadeComponente.IdetidadeComponente(identidade);
         DispositivoControlando.Secoes[0].ComponenteTeorico0.IdentidadeComponente = ident;
-        await RepositorioDispositivoControlandoSilvicultura.Alterar(Bus,
+        var avisosDispositivoControlando = await RepositorioDispositivoControlandoSilvicultura.Alterar(Bus,
             ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Identidade.IdentidadeDispositivo,
             DispositivoControlando);
+        if (avisosDispositivoControlando != default)
+            await MessageDialog.ShowAsync(avisosDispositivoControlando.ToString(), "Erro ao Alterar Dispositivo Controlando", EventLevel.Error).WithSync();
     }
 
     private async Task<DispositivoAplicativo<ParametrosAplicativoSilvicultura>?> TaskObterDispositivoAplicativo()

@@ -221,8 +221,9 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioMarcadorDeCovas : Pr
                                                    FabricaIdentidadeTipoAplicacao.Veiculo, 0, int.MaxValue);
 
             var retornoObterTodosAlarmes = await bus.Send(comandoObterTodosAlarmes).WithSync();
-            if (!retornoObterTodosAlarmes.TryGetValue(out var alarmes, out _))
+            if (!retornoObterTodosAlarmes.TryGetValue(out var alarmes, out var erros))
             {
+                await messageDialog.ShowAsync(erros.ToString(), "Erro ao Obter Alarmes", EventLevel.Error).WithSync();
                 return;
             }
 
