@@ -209,6 +209,38 @@ public class IrrigacaoBlocoDeValvulasTests
         await a.Topo<ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas>();
     }
 
+    // Issue 22: sem o registro do controlador para ler, o deslocamento novo não é gravado e o operador é avisado.
+    [Fact]
+    public async Task Configuracao_SalvarDeslocamentoSemORegistro_Avisa()
+    {
+        var n = default(ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas);
+        using var a = await Entrar(x => n = Navegacao(x));
+        n.ComandoConfigurar.Execute(null);
+        var c = await a.Topo<ModeloApresentacaoConfiguracaoIrrigacaoBlocoDeValvulas>();
+        a.Maquina.DispositivosControlando.Clear();
+
+        c.MetreGpsAteOSensorX = new(0.4);
+        c.ComandoSalvar.Execute(null);
+
+        await Ambiente.Esperar(() => a.Dialogos.ToString().Contains("[Erro Trocando Deslocamento] DispositivoControlandoInexistente"));
+    }
+
+    // Issue 22: a aba mostrada de novo não liga um segundo tratador a cada seção.
+    [Fact]
+    public async Task Navegacao_SetMonitorDispositivosDeNovo_UmaTrocaPorMudancaDaSecao()
+    {
+        var n = default(ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas);
+        using var a = await Entrar(x => n = Navegacao(x));
+        Navegacao(a);
+        var trocas = 0;
+        n.StatusDasSecoes.CollectionChanged += (_, _) => trocas++;
+
+        await a.Obter<Bus>().Send(new AlterarIrrigadorDeMudaManual(a.Maquina.Dispositivo, true, F.IrrigadorDeMudaSimulado.IrrigadorDeMuda1,
+            new StatusIrrigadorDeMuda { EstaHabilitado = true, NumeroDaValvula = 1, PosicaoFinal = Posicao }));
+
+        Assert.Equal((true, 1), (n.StatusDasSecoes.Single(), trocas));
+    }
+
     [Fact]
     public async Task Mapa_SetMonitorDispositivos_DaAsLegendasDoMapa()
     {

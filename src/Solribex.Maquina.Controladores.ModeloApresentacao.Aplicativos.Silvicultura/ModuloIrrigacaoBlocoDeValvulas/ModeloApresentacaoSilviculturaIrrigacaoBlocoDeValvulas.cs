@@ -114,6 +114,7 @@ public class ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas : ModeloApre
             else
             {
                 Debug.WriteLine("Erro ao Obter ou inicializar {0}", error);
+                await MessageDialog.ShowAsync(error.ToString(), "Erro ao Obter ou inicializar", EventLevel.Error).WithSync();
             }
         }
     }
@@ -129,6 +130,7 @@ public class ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas : ModeloApre
 
         if (avisoSimulador != AvisosComponenteSimulado.Nenhum)
         {
+            await MessageDialog.ShowAsync(avisoSimulador.ToString(), "Erro ao Alterar Componente Simulado", EventLevel.Error).WithSync();
             return;
         }
 
@@ -149,6 +151,7 @@ public class ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas : ModeloApre
 
         if (avisoSimulador2 != AvisosComponenteSimulado.Nenhum)
         {
+            await MessageDialog.ShowAsync(avisoSimulador2.ToString(), "Erro ao Alterar Componente Simulado", EventLevel.Error).WithSync();
             return;
         }
 
@@ -159,6 +162,8 @@ public class ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas : ModeloApre
         var avisosDispositivoControlando = await RepositorioDispositivoControlandoSilvicultura.Alterar(Bus,
                 ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Identidade.IdentidadeDispositivo,
                 DispositivoControlando).WithSync();
+        if (avisosDispositivoControlando != default)
+            await MessageDialog.ShowAsync(avisosDispositivoControlando.ToString(), "Erro ao Alterar Dispositivo Controlando", EventLevel.Error).WithSync();
     }
 
     private async Task<DispositivoAplicativo<ParametrosAplicativoSilvicultura>?>

@@ -199,6 +199,12 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
 
             var aviso2 = await Bus.Send(new AlterarTrabalhoPorAplicacao(
                 trabalhoPorAplicacao.Identidade.IdentidadeTrabalho.IdentidadeDispositivo, trabalhoPorAplicacao.CriarTrabalhoPorAplicacao()));
+            if (aviso2 != default)
+                await messageDialog.ShowAsync($"{aviso2}", "ERRO", EventLevel.Danger);
+        }
+        else
+        {
+            await messageDialog.ShowAsync($"{aviso}", "ERRO", EventLevel.Danger);
         }
     }
     public async Task LoadSavedPlanningInfo()
@@ -259,9 +265,11 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
 
     public void SetMonitorDispositivos(MonitorDispositivos monitorDispositivos)
     {
+        if (MonitorDispositivos is not null)
+            MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
         MonitorDispositivos = monitorDispositivos;
-        MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
         MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged += OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
+        disposable.Dispose();
         disposable = new DisposableContainer(
             Bus.RegisterEventHandler<StatusIrrigadorDeMudaAlterado>(EventoStatusIrrigadorDeMudaAlterado)
         );
@@ -275,6 +283,8 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
         for (int i = 0; i < statusDasSessoes.Count; i++)
         {
             StatusDasSecoes.Add(statusDasSessoes[i].Status);
+            if (eventPropertyHandlerDictionary.TryGetValue($"secao{i}", out var anterior))
+                statusDasSessoes[i].PropertyChanged -= anterior;
             statusDasSessoes[i].PropertyChanged += ConfiguracaoSecao_PropertyTrocada(i, $"secao{i}");
         }
     }
@@ -406,7 +416,7 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
     private Task RunInBackground(Action action)
     {
         stopWatchOcultarMenu.Start();
-        while (true)
+        while (stopWatchOcultarMenu.IsRunning)
         {
             if (stopWatchOcultarMenu.Elapsed.Seconds > CloseMenuInSeconds)
             {

@@ -155,7 +155,7 @@ public class ModeloApresentacaoConfiguracaoIrrigacaoBlocoDeValvulas : Presentati
                 ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Identidade.IdentidadeDispositivo,
                 ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Identidade.IdentidadeDispositivo,
                 (IdentidadeTipoControladorSilvicultura)ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.IdentidadeTipoControlador.Valor).NoSync();
-            if (result2.TryGetValue(out DispositivoControlando<ParametroTipoAplicacaoSilvicultura> dispositivoControlando, out AvisosDispositivoControlando _))
+            if (result2.TryGetValue(out DispositivoControlando<ParametroTipoAplicacaoSilvicultura> dispositivoControlando, out AvisosDispositivoControlando avisosObter))
             {
                 dispositivoControlando.Deslocamento = new PositionUtm2D(MetreGpsAteOSensorX, MetreGpsAteOSensorY);
                 AvisosDispositivoControlando avisos2 = await RepositorioDispositivoControlandoSilvicultura.Alterar(bus,
@@ -167,6 +167,10 @@ public class ModeloApresentacaoConfiguracaoIrrigacaoBlocoDeValvulas : Presentati
                     Environment.Exit(0);
                 }
                 houveSalvamentoControlador = true;
+            }
+            else
+            {
+                await messageDialog.ShowAsync(avisosObter.ToString(), "Erro Trocando Deslocamento", EventLevel.Error).WithSync();
             }
         }
         if (houveSalvamentoControlador)

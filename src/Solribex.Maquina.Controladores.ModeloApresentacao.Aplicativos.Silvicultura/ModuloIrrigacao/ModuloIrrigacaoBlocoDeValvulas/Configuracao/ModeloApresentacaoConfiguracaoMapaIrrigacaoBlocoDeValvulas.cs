@@ -67,8 +67,9 @@ public class ModeloApresentacaoConfiguracaoMapaIrrigacaoBlocoDeValvulas
 
     public void SetMonitorDispositivos(MonitorDispositivos monitorDispositivos)
     {
+        if (MonitorDispositivos is not null)
+            MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlteradaOnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
         MonitorDispositivos = monitorDispositivos;
-        MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlteradaOnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
         MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged += OnDispositivosTrabalhandoPorAplicacao_ColecaoAlteradaOnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
     }
 

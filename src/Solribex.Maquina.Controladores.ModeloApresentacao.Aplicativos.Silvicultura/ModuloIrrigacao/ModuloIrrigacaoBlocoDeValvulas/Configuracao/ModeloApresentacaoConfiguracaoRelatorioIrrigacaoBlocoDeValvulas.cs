@@ -168,6 +168,7 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioIrrigacaoBlocoDeValv
                 .WithSync();
             if (!retornoObterTodosAlarmes.TryGetValue(out var alarmes, out var erros))
             {
+                await messageDialog.ShowAsync(erros.ToString(), "Erro ao Obter Alarmes", EventLevel.Error).WithSync();
                 return;
             }
 
