@@ -109,9 +109,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao
 
             public async Task BuscarAnalogicas()
             {
-                ObterTodosComponentesConectados cst = new ObterTodosComponentesConectados(IdentidadeDispositivo, FabricaIdentidadeTipoComponente.EntradaAnalogica);
-
-                var ret = await Bus.Send(cst);
+                var ret = await Bus.Send(new ObterTodosComponentesConectados(IdentidadeDispositivo, FabricaIdentidadeTipoComponente.EntradaAnalogica));
 
                 if (ret.TryGetValue(out Maquina.Mensagens.ModuloEmbarcado.Componentes.Dados.Componente[]? componentes, out var aviso))
                 {
@@ -160,9 +158,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao
                         MessageDialogResult.Ok);
                 }
 
-                ObterTodosComponentesConectados obter = new(IdentidadeDispositivo, FabricaIdentidadeTipoComponente.SensorPosicaoPreciso);
-
-                var consulta = await Bus.Send(obter);
+                var consulta = await Bus.Send(new ObterTodosComponentesConectados(IdentidadeDispositivo, FabricaIdentidadeTipoComponente.SensorPosicaoPreciso));
 
                 if (!consulta.TryGetValue(out Maquina.Mensagens.ModuloEmbarcado.Componentes.Dados.Componente[]? componentes, out var error) || componentes.Length == 0)
                 {
@@ -211,9 +207,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao
                 {
                     foreach (var identidade in SensoresAnalogicos)
                     {
-                        ObterEntradaAnalogica obter = new(IdentidadeDispositivo, identidade);
-
-                        var consulta = await Bus.Send(obter);
+                        var consulta = await Bus.Send(new ObterEntradaAnalogica(IdentidadeDispositivo, identidade));
 
                         if (!consulta.TryGetValue(out EntradaAnalogica? componente, out var aviso))
                         {
@@ -273,12 +267,10 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao
                     return;
                 }
 
-                ConfigurarEntradaAnalogica alterar = new(
+                var consulta = await Bus.Send(new ConfigurarEntradaAnalogica(
                     IdentidadeDispositivo,
                     entradaAnalogica.Identidade,
-                    ConfiguracaoEntradaAnalogicaPadrao);
-
-                var consulta = await Bus.Send(alterar);
+                    ConfiguracaoEntradaAnalogicaPadrao));
 
                 if (consulta != 0)
                 {

@@ -231,29 +231,25 @@ public class ModeloApresentacaoTelaInicialSilvicultura : PresentationModelBase<V
 				{
 					NomeDoAplicativo = "Sensor De Muda";
 					IsAplicativoEnabled = true;
-					IdentidadeTipoControlador identidadeTipoControlador = new(FabricaIdentidadeTipoAplicacao.Silvicultura, 3);
-					identidadTipoControlador = identidadeTipoControlador;
+					identidadTipoControlador = new IdentidadeTipoControlador(FabricaIdentidadeTipoAplicacao.Silvicultura, 3);
 				}
 				else if (dispositivoAplicativo.ConfiguracaoPadrao.Valor == 2)
 				{
 					NomeDoAplicativo = "Subsolagem";
 					IsAplicativoEnabled = true;
-					IdentidadeTipoControlador identidadeTipoControlador = new(FabricaIdentidadeTipoAplicacao.Silvicultura, 2);
-					identidadTipoControlador = identidadeTipoControlador;
+					identidadTipoControlador = new IdentidadeTipoControlador(FabricaIdentidadeTipoAplicacao.Silvicultura, 2);
 				}
 				else if (dispositivoAplicativo.ConfiguracaoPadrao.Valor == 3)
 				{
 					NomeDoAplicativo = "Marcador de Covas";
 					IsAplicativoEnabled = true;
-					IdentidadeTipoControlador identidadeTipoControlador = new(FabricaIdentidadeTipoAplicacao.Silvicultura, 1);
-					identidadTipoControlador = identidadeTipoControlador;
+					identidadTipoControlador = new IdentidadeTipoControlador(FabricaIdentidadeTipoAplicacao.Silvicultura, 1);
 				}
 				else if (dispositivoAplicativo.ConfiguracaoPadrao.Valor == 4)
 				{
 					NomeDoAplicativo = "Irrigação Bloco de Válvulas";
 					IsAplicativoEnabled = true;
-					IdentidadeTipoControlador identidadeTipoControlador = new(FabricaIdentidadeTipoAplicacao.Silvicultura, 4);
-					identidadTipoControlador = identidadeTipoControlador;
+					identidadTipoControlador = new IdentidadeTipoControlador(FabricaIdentidadeTipoAplicacao.Silvicultura, 4);
 				}
 				else
 				{
@@ -310,8 +306,7 @@ public class ModeloApresentacaoTelaInicialSilvicultura : PresentationModelBase<V
 		{
 			sessaoDoDispositivo.Comando.IdentidadeTrabalho = idTrabalho;
 			
-			var cmd = new AlterarComandoSessaoDoDispositivo(identidadeSessaoDoDispositivo.IdentidadeDispositivo, sessaoDoDispositivo.Identidade, sessaoDoDispositivo.Comando);
-			var resultado = await bus.Send(cmd).WithSync();
+			var resultado = await bus.Send(new AlterarComandoSessaoDoDispositivo(identidadeSessaoDoDispositivo.IdentidadeDispositivo, sessaoDoDispositivo.Identidade, sessaoDoDispositivo.Comando)).WithSync();
 			if (resultado == AvisosSessaoDoDispositivo.Ok)
 			{
 				await navigationController.PushAsync(fabricaOpcoesControladorSilvicultura.Create()).WithSync();

@@ -155,9 +155,7 @@ public class ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas : ModeloApre
             return;
         }
 
-        var ident2 = FabricaIdentidadeComponente.IdetidadeComponente(identidade2);
-
-        DispositivoControlando.ComponenteTeorico1.IdentidadeComponente = ident2;
+        DispositivoControlando.ComponenteTeorico1.IdentidadeComponente = FabricaIdentidadeComponente.IdetidadeComponente(identidade2);
 
         var avisosDispositivoControlando = await RepositorioDispositivoControlandoSilvicultura.Alterar(Bus,
                 ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Identidade.IdentidadeDispositivo,

@@ -361,14 +361,11 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
             statusSensorDigitalDePosicao.Posicao = ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.StatusControlador.Posicao;
             statusSensorDigitalDePosicao.Velocidade = ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.StatusControlador.Velocidade;
             statusSensorDigitalDePosicao.Data = SolribexEpochDateTime.Now;
-            var comando =
-                new AlterarSensorDigitalDePosicaoManual(
+            await Bus.Send(new AlterarSensorDigitalDePosicaoManual(
                     ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.Identidade
                         .IdentidadeDispositivo, true,
                     FabricaIdentidadeComponenteSimulado.SensorDigitalDePosicaoSimulado.SensorDigitalDePosicao01Overflow,
-                    statusSensorDigitalDePosicao);
-
-            var aaa = await Bus.Send(comando).NoSync();
+                    statusSensorDigitalDePosicao)).NoSync();
         }
     }
 
@@ -446,13 +443,8 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
                     PosicaoFinal = ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.StatusControlador.Posicao,
                 };
 
-            var cmd1 = new AlterarIrrigadorDeMudaManual(id, estaHabilitado, irrigador, statusIrrigadorDeMuda);
-            await Bus.Send(cmd1).NoSync();
+            await Bus.Send(new AlterarIrrigadorDeMudaManual(id, estaHabilitado, irrigador, statusIrrigadorDeMuda)).NoSync();
             ValvulaLigadaSimulada = Convert.ToByte(RandomNumberGenerator.GetInt32(1, 11));
-            IdentidadeDispositivo id2 = ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador
-                .Identidade.IdentidadeDispositivo;
-            const bool estaHabilitado2 = true;
-            const FabricaIdentidadeComponenteSimulado.IrrigadorDeMudaSimulado irrigador2 = FabricaIdentidadeComponenteSimulado.IrrigadorDeMudaSimulado.IrrigadorDeMuda01OverReady;
             var statusIrrigadorDeMuda2 =
                 new StatusIrrigadorDeMuda
                 {
@@ -465,8 +457,7 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
                     
                 };
 
-            var cmd = new AlterarIrrigadorDeMudaManual(id2, estaHabilitado2, irrigador2, statusIrrigadorDeMuda2);
-            await Bus.Send(cmd).NoSync();
+            await Bus.Send(new AlterarIrrigadorDeMudaManual(id, estaHabilitado, irrigador, statusIrrigadorDeMuda2)).NoSync();
         }
     }
 }

@@ -90,7 +90,7 @@ public partial class ModeloApresentacaoConfiguracaoOpcaoMarcadorDeCovas : Presen
             return;
         if (this.ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador is null)
             return;
-        var larguraDestaSecao = this.ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Secoes.Sum(x => x.Largura!.Value);
+        var larguraDestaSecao = this.ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Secoes.Sum(x => x.Largura.Value);
         this.LarguraDoTrabalho      = new Metre(larguraDestaSecao);
         this.MetreGpsAteOSensorX    = this.ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Deslocamento.X;
         this.MetreGpsAteOSensorY    = this.ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Deslocamento.Y;

@@ -153,8 +153,7 @@ public class ModeloApresentacaoSilviculturaMarcadorDeCovas
             return;
         }
 
-        IdentidadeComponente ident = FabricaIdentidadeComponente.IdetidadeComponente(identidade);
-        DispositivoControlando.Secoes[0].ComponenteTeorico0.IdentidadeComponente = ident;
+        DispositivoControlando.Secoes[0].ComponenteTeorico0.IdentidadeComponente = FabricaIdentidadeComponente.IdetidadeComponente(identidade);
         var avisosDispositivoControlando = await RepositorioDispositivoControlandoSilvicultura.Alterar(Bus,
             ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Identidade.IdentidadeDispositivo,
             DispositivoControlando);

@@ -222,8 +222,7 @@ public class ModuloApresentacaoNavegacaoMarcadorDeCovas : PresentationModelBase<
                 PosicaoFinal = ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador.StatusControlador.Posicao
             };
             
-            var cmd = new AlterarMarcadorDePosicaoManual(identidade, habilita, marcador, status);
-            _ = await Bus.Send(cmd).NoSync();
+            _ = await Bus.Send(new AlterarMarcadorDePosicaoManual(identidade, habilita, marcador, status)).NoSync();
         }
     }
 }

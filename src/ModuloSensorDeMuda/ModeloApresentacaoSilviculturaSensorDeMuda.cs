@@ -73,7 +73,7 @@ public class ModeloApresentacaoSilviculturaSensorDeMuda : ModeloApresentacaoConf
         else
             await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(            
             disp,
-            disp.Parametros.TipoAntena != null && disp.Parametros.TipoAntena!.Value != TipoSensorPosicao.Nenhum ? disp.Parametros.TipoAntena!.Value : tipoSensor,
+            disp.Parametros.TipoAntena != null && disp.Parametros.TipoAntena.Value != TipoSensorPosicao.Nenhum ? disp.Parametros.TipoAntena.Value : tipoSensor,
             permitirSeleciona: true,
             automaticoEmCasoDeUnicoSelecionavel: true)
             .WithSync();
@@ -95,7 +95,7 @@ public class ModeloApresentacaoSilviculturaSensorDeMuda : ModeloApresentacaoConf
             ModeloAplicacaoControladorSilviculturaSensorDeMuda.Identidade).WithSync();
         if (obterDispositivoControlando.TryGetValue(out var dispositivoControlando, out var error))
         {
-            DispositivoControlando = dispositivoControlando!;
+            DispositivoControlando = dispositivoControlando;
             if(DispositivoControlando.Secoes[0].ComponenteTeorico0.IdentidadeComponente != 
                 IdetidadeComponente(SensorDigitalDePosicaoSimulado.SensorDigitalDePosicaoAtividadeDesligada))
                 await TaskAlterarDispositivoControlando().WithSync();
@@ -110,7 +110,7 @@ public class ModeloApresentacaoSilviculturaSensorDeMuda : ModeloApresentacaoConf
             new Metre(1)).WithSync();
             if(inicializarDispositivoControlando.TryGetValue(out dispositivoControlando, out error))
             {
-                DispositivoControlando = dispositivoControlando!;
+                DispositivoControlando = dispositivoControlando;
                 await TaskAlterarDispositivoControlando().WithSync();
             }
             else
@@ -136,8 +136,7 @@ public class ModeloApresentacaoSilviculturaSensorDeMuda : ModeloApresentacaoConf
             await MessageDialog.ShowAsync(avisoSimulador.ToString(), "Erro ao Alterar Componente Simulado", Presentation.View.EventLevel.Error).WithSync();
             return;
         }
-        var ident = IdetidadeComponente(identidade);
-        this.DispositivoControlando.Secoes[0].ComponenteTeorico0.IdentidadeComponente = ident;
+        this.DispositivoControlando.Secoes[0].ComponenteTeorico0.IdentidadeComponente = IdetidadeComponente(identidade);
         var result = await RepositorioDispositivoControlandoSilvicultura.Alterar(
             Bus, 
             ModeloAplicacaoControladorSilviculturaSensorDeMuda.Identidade.IdentidadeDispositivo,
@@ -154,10 +153,10 @@ public class ModeloApresentacaoSilviculturaSensorDeMuda : ModeloApresentacaoConf
         .NoSync();
         if(consultaDispAplicativo.TryGetValue(out var dispositivoAplicativo, out var _))
         {
-            return dispositivoAplicativo!;
+            return dispositivoAplicativo;
         }
 
-        return null!;
+        return null;
     }
     #endregion Metodos
 }

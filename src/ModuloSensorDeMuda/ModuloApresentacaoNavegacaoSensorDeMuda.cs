@@ -155,13 +155,11 @@ public class ModuloApresentacaoNavegacaoSensorDeMuda : PresentationModelBase<Voi
             statusSensorDigitalDePosicao.Velocidade = ModeloAplicacaoControladorSilviculturaSensorDeMuda.Controlador.StatusControlador.Velocidade;
             statusSensorDigitalDePosicao.Data = SolribexEpochDateTime.Now;
 
-            var comando = new AlterarSensorDigitalDePosicaoManual(
+            await Bus.Send(new AlterarSensorDigitalDePosicaoManual(
                 ModeloAplicacaoControladorSilviculturaSensorDeMuda.Controlador.Identidade.IdentidadeDispositivo,
                 true,
                 FabricaIdentidadeComponente.SensorDigitalDePosicaoSimulado.SensorDigitalDePosicaoAtividadeDesligada,
-                statusSensorDigitalDePosicao);
-
-            await Bus.Send(comando).NoSync();
+                statusSensorDigitalDePosicao)).NoSync();
         }
     }
     async Task TaskConfigurar()

@@ -117,8 +117,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicul
                 await MessageDialog.ShowAsync(avisoSimulador.ToString(), "Erro ao Alterar Componente Simulado", EventLevel.Error).WithSync();
                 return;
             }
-            var ident = FabricaIdentidadeComponente.IdetidadeComponente(identidade);
-            DispositivoControlando!.Secoes[0].ComponenteTeorico0.IdentidadeComponente = ident;
+            DispositivoControlando.Secoes[0].ComponenteTeorico0.IdentidadeComponente = FabricaIdentidadeComponente.IdetidadeComponente(identidade);
 
 
             AvisosDispositivoControlando retorno = await RepositorioDispositivoControlandoSilvicultura.Alterar(Bus, ModeloAplicacaoControladorSilviculturaSensorDeMudaSimulado.Identidade.IdentidadeDispositivo, DispositivoControlando);

@@ -89,10 +89,9 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicul
                 statusSensorDigitalDePosicao.Velocidade = ModeloAplicacaoControladorSilviculturaSensorDeMuda.Controlador.StatusControlador.Velocidade;
                 statusSensorDigitalDePosicao.Data = SolribexEpochDateTime.Now;
 
-                var comando = new AlterarSensorDigitalDePosicaoManual(
+                await Bus.Send(new AlterarSensorDigitalDePosicaoManual(
                     ModeloAplicacaoControladorSilviculturaSensorDeMuda.Controlador.Identidade.IdentidadeDispositivo,true,
-                    FabricaIdentidadeComponente.SensorDigitalDePosicaoSimulado.Posicao, statusSensorDigitalDePosicao);  
-                await Bus.Send(comando).NoSync();
+                    FabricaIdentidadeComponente.SensorDigitalDePosicaoSimulado.Posicao, statusSensorDigitalDePosicao)).NoSync();
             }
         }
 

@@ -134,7 +134,7 @@ public class ModeloApresentacaoConfiguracaoIrrigacaoBlocoDeValvulas : Presentati
             Metre[] metreArray = new Metre[1];
             for (int i = 0; i < metreArray.Length; i++)
             {
-                metreArray[i] = new Metre((double)ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.ParametrosEditavel.LarguraDaSecao.Value);
+                metreArray[i] = new Metre(ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.ParametrosEditavel.LarguraDaSecao.Value);
             }
             Result<DispositivoControlando<ParametroTipoAplicacaoSilvicultura>, AvisosDispositivoControlando>  result = await RepositorioDispositivoControlandoSilvicultura.ObterOuInicializar(bus,
                 ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Identidade.IdentidadeDispositivo,

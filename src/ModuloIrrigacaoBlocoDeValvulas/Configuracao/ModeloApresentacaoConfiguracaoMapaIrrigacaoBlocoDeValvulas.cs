@@ -21,18 +21,18 @@ public class ModeloApresentacaoConfiguracaoMapaIrrigacaoBlocoDeValvulas
     private ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas modeloAplicacaoControlador;
 
     private readonly Solribex.Mathematics.Model.Drawing.LegendWithPaint legendaTelemetriaApontamentoAlarme =
-        new LegendaFixa(Colors.Red, new Paint(1f, Colors.Red, true))!;
+        new LegendaFixa(Colors.Red, new Paint(1f, Colors.Red, true));
 
-    private readonly Solribex.Mathematics.Model.Drawing.LegendWithPaint legendaTelemetriaPontual = new LegendaFixa(Colors.Blue, new Paint(1f, Colors.Blue, true))!;
+    private readonly Solribex.Mathematics.Model.Drawing.LegendWithPaint legendaTelemetriaPontual = new LegendaFixa(Colors.Blue, new Paint(1f, Colors.Blue, true));
 
     private readonly Solribex.Mathematics.Model.Drawing.LegendWithPaint legendaTelemetriaIntermitente =
-        new LegendaFixa(Colors.Yellow, new Paint(5f, Colors.Yellow, true))!;
+        new LegendaFixa(Colors.Yellow, new Paint(5f, Colors.Yellow, true));
 
     private readonly Solribex.Mathematics.Model.Drawing.LegendWithPaint legendaTelemetriaContinuaResumida =
-        new LegendaFixa(new Color(150, 118, 253, 158), new Paint(0, new Color(0, 118, 253, 158), true))!;
+        new LegendaFixa(new Color(150, 118, 253, 158), new Paint(0, new Color(0, 118, 253, 158), true));
 
     private readonly Solribex.Mathematics.Model.Drawing.LegendWithPaint legendaTelemetriaContinua =
-        new LegendaFixa(new Color(150, 118, 253, 158), new Paint(0, new Color(150, 118, 253, 158), true))!;
+        new LegendaFixa(new Color(150, 118, 253, 158), new Paint(0, new Color(150, 118, 253, 158), true));
 
     public ModeloApresentacaoConfiguracaoMapaIrrigacaoBlocoDeValvulas(
         ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas modeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas

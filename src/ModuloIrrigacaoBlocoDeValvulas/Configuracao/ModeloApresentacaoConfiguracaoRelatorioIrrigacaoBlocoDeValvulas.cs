@@ -163,7 +163,7 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioIrrigacaoBlocoDeValv
         if (ListaAlarmes is not null && ListaAlarmes.Count == 0)
         {
             ObterTodosAlarmesTipoAplicacao? comandoObterTodosAlarmes =
-                new(ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Identidade!.IdentidadeDispositivo, FabricaIdentidadeTipoAplicacao.Veiculo, 0, int.MaxValue);
+                new(ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Identidade.IdentidadeDispositivo, FabricaIdentidadeTipoAplicacao.Veiculo, 0, int.MaxValue);
             var retornoObterTodosAlarmes = await bus.Send(comandoObterTodosAlarmes)
                 .WithSync();
             if (!retornoObterTodosAlarmes.TryGetValue(out var alarmes, out var erros))
@@ -172,7 +172,7 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioIrrigacaoBlocoDeValv
                 return;
             }
 
-            ListaAlarmes.AddRange(alarmes.Itens.ToArray().ToList());
+            ListaAlarmes.AddRange(alarmes.Itens);
         }
 
         ListaBibliotecaAlarmes.Clear();
@@ -219,8 +219,7 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioIrrigacaoBlocoDeValv
             var alarme = ListaAlarmes.FirstOrDefault(x => x.Identidade == apontamentoAlarme.Identidade.IdentidadeAlarme);
             if (alarme is not null)
             {
-                BibliotecaAlarme bibliotecaAlarme = new BibliotecaAlarme(alarme.Identidade, alarme.TraducoesNome, apontamentoAlarme.Identidade.DataHora);
-                ListaBibliotecaAlarmes.Add(bibliotecaAlarme);
+                ListaBibliotecaAlarmes.Add(new BibliotecaAlarme(alarme.Identidade, alarme.TraducoesNome, apontamentoAlarme.Identidade.DataHora));
             }
         }
     }
@@ -244,8 +243,7 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioIrrigacaoBlocoDeValv
             var alarme = ListaAlarmes.FirstOrDefault(x => x.Identidade == apontamentoAlarme.Identidade.IdentidadeAlarme);
             if (alarme is not null)
             {
-                BibliotecaAlarme bibliotecaAlarme = new BibliotecaAlarme(alarme.Identidade, alarme.TraducoesNome, apontamentoAlarme.Identidade.DataHora);
-                ListaBibliotecaAlarmes.Add(bibliotecaAlarme);
+                ListaBibliotecaAlarmes.Add(new BibliotecaAlarme(alarme.Identidade, alarme.TraducoesNome, apontamentoAlarme.Identidade.DataHora));
             }
         }
     }

@@ -227,7 +227,7 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioMarcadorDeCovas : Pr
                 return;
             }
 
-            ListaAlarmes.AddRange(alarmes.Itens.ToArray().ToList());
+            ListaAlarmes.AddRange(alarmes.Itens);
         }
 
         ListaBibliotecaAlarmes.Clear();
@@ -292,8 +292,7 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioMarcadorDeCovas : Pr
 
             if (alarme != null)
             {
-                var bibliotecaAlarme = new BibliotecaAlarme(alarme.Identidade, alarme.TraducoesNome, apontamentoAlarme.Identidade.DataHora);
-                ListaBibliotecaAlarmes.Add(bibliotecaAlarme);
+                ListaBibliotecaAlarmes.Add(new BibliotecaAlarme(alarme.Identidade, alarme.TraducoesNome, apontamentoAlarme.Identidade.DataHora));
             }
         }
     }
@@ -323,8 +322,7 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioMarcadorDeCovas : Pr
 
             if (alarme != null)
             {
-                var bibliotecaAlarme = new BibliotecaAlarme(alarme.Identidade, alarme.TraducoesNome, apontamentoAlarme.Identidade.DataHora);
-                ListaBibliotecaAlarmes.Add(bibliotecaAlarme);
+                ListaBibliotecaAlarmes.Add(new BibliotecaAlarme(alarme.Identidade, alarme.TraducoesNome, apontamentoAlarme.Identidade.DataHora));
             }
         }
     }

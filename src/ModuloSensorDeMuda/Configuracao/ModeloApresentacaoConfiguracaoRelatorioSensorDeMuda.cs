@@ -171,7 +171,7 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioSensorDeMuda
                 return;
             }
 
-            ListaAlarmes.AddRange(alarmes.Itens.ToArray().ToList());
+            ListaAlarmes.AddRange(alarmes.Itens);
         }
 
         ListaBibliotecaAlarmes.Clear();
@@ -226,8 +226,7 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioSensorDeMuda
 
             if (alarme != null)
             {
-                BibliotecaAlarme bibliotecaAlarmes = new BibliotecaAlarme(alarme.Identidade, alarme.TraducoesNome, apontamentoAlarme.Identidade.DataHora);
-                ListaBibliotecaAlarmes.Add(bibliotecaAlarmes);
+                ListaBibliotecaAlarmes.Add(new BibliotecaAlarme(alarme.Identidade, alarme.TraducoesNome, apontamentoAlarme.Identidade.DataHora));
             }
         }
     }
@@ -253,8 +252,7 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioSensorDeMuda
 
             if (alarme != null)
             {
-                BibliotecaAlarme bibliotecaAlarmes = new BibliotecaAlarme(alarme.Identidade, alarme.TraducoesNome, apontamentoAlarme.Identidade.DataHora);
-                ListaBibliotecaAlarmes.Add(bibliotecaAlarmes);
+                ListaBibliotecaAlarmes.Add(new BibliotecaAlarme(alarme.Identidade, alarme.TraducoesNome, apontamentoAlarme.Identidade.DataHora));
             }
         }
     }

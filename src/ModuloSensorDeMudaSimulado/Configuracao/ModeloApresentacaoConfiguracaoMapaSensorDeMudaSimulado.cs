@@ -117,9 +117,8 @@ public class ModeloApresentacaoConfiguracaoMapaSensorDeMudaSimulado:Presentation
         {
             case NotifyCollectionChangedAction.Add:
             case NotifyCollectionChangedAction.Replace:
-                foreach (var dispositivoTrabalhandoPorAplicacao in e.NewItems)
+                foreach (DispositivoTrabalhandoPorAplicacao dispositivo in e.NewItems)
                 {
-                    var dispositivo = (DispositivoTrabalhandoPorAplicacao)dispositivoTrabalhandoPorAplicacao;
                     dispositivo.ColecaoApontamentoAlarme.Legenda = legendaTelemetriaApontamentoAlarme;
                     dispositivo.ColecaoTelemetriaPontual.Legenda = legendaTelemetriaPontual;
                     dispositivo.ColecaoTelemetriaPontualResumida.Legenda = legendaTelemetriaPontual;

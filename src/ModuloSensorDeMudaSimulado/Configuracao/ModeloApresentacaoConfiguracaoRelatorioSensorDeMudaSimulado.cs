@@ -161,7 +161,7 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioSensorDeMudaSimulado
                 await messageDialog.ShowAsync(erros.ToString(), "Erro ao Obter Alarmes", EventLevel.Error).WithSync();
                 return;
             }
-            ListaAlarmes.AddRange(alarmes.Itens.ToArray());
+            ListaAlarmes.AddRange(alarmes.Itens);
         }
 
         ListaBibliotecaAlarmes.Clear();
@@ -220,10 +220,8 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioSensorDeMudaSimulado
                 .Identidade.IdentidadeAlarme);
             if (alarme != null)
             {
-                var bibliotecaDeAlarmes = new BibliotecaAlarme(
-                    alarme.Identidade, alarme.TraducoesNome, apontamentoAlarme.Identidade.DataHora);
-
-                ListaBibliotecaAlarmes.Add(bibliotecaDeAlarmes);
+                ListaBibliotecaAlarmes.Add(new BibliotecaAlarme(
+                    alarme.Identidade, alarme.TraducoesNome, apontamentoAlarme.Identidade.DataHora));
             }
         }
     }
@@ -249,9 +247,8 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioSensorDeMudaSimulado
                 .Identidade.IdentidadeAlarme);
             if (alarme != null)
             {
-                var bibliotecaDeAlarmes = new BibliotecaAlarme(
-                    alarme.Identidade, alarme.TraducoesNome, apontamentoAlarme.Identidade.DataHora);
-                ListaBibliotecaAlarmes.Add(bibliotecaDeAlarmes);
+                ListaBibliotecaAlarmes.Add(new BibliotecaAlarme(
+                    alarme.Identidade, alarme.TraducoesNome, apontamentoAlarme.Identidade.DataHora));
             }
         }
     }
