@@ -44,14 +44,14 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicul
             Bus bus, 
             MessageDialog messageDialog, 
             NavigationController navigationController,
-            SynchronizationContext synchronizatonContext,
+            SynchronizationContext synchronizationContext,
             Factory<PresenterBase<TConfig0, SessaoDoDispositivo, Void>> fabrica0,
             Factory<PresenterBase<TConfig1, SessaoDoDispositivo, Void>> fabrica1,
             Factory<PresenterBase<TConfig2, SessaoDoDispositivo, Void>> fabrica2,
             Factory<PresenterBase<TConfig3, SessaoDoDispositivo, Void>> fabrica3,
             Factory<PresenterBase<TConfig4, SessaoDoDispositivo, Void>> fabrica4
             )
-            : base(bus, messageDialog, synchronizatonContext, navigationController, fabrica0, fabrica1, fabrica2, fabrica3, fabrica4)
+            : base(bus, messageDialog, synchronizationContext, navigationController, fabrica0, fabrica1, fabrica2, fabrica3, fabrica4)
         {
             // Inicializar Propriedades
             DispositivoAplicativo = new();

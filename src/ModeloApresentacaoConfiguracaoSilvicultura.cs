@@ -16,7 +16,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicul
 {
 	public abstract class ModeloApresentacaoConfiguracaoSilvicultura : ModeloApresentacaoConfiguracao
 	{
-		protected ModeloApresentacaoConfiguracaoSilvicultura(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizatonContext, NavigationController navigationController, MonitorDispositivos monitorDispositivos, ModeloAplicacaoControladorSilvicultura modeloAplicacaoControladorSilvicultura) : base(bus, messageDialog, synchronizatonContext, navigationController, monitorDispositivos, modeloAplicacaoControladorSilvicultura, null, null, null)
+		protected ModeloApresentacaoConfiguracaoSilvicultura(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizationContext, NavigationController navigationController, MonitorDispositivos monitorDispositivos, ModeloAplicacaoControladorSilvicultura modeloAplicacaoControladorSilvicultura) : base(bus, messageDialog, synchronizationContext, navigationController, monitorDispositivos, modeloAplicacaoControladorSilvicultura, null, null, null)
 		{
 			ModeloAplicacaoControladorSilvicultura = modeloAplicacaoControladorSilvicultura;
 

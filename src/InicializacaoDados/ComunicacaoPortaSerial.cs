@@ -30,7 +30,7 @@ public class ComunicacaoPortaSerial
 	public Double Longitude { get; set; } = -47.0;
 	public UInt32 BaundrateSelecionado { get; private set; } = 115200;
 
-	private Boolean boolFuncionado = false;
+	private Boolean inicializado = false;
 
 	public ComunicacaoPortaSerial(Bus bus, MessageDialog messageDialog, SerialPortFactory serialPortFactory)
 	{
@@ -69,7 +69,7 @@ public class ComunicacaoPortaSerial
 			{
 				_ = await this.messageDialog.ShowAsync(resultConexao.ToString(), "PortaFechada", EventLevel.Error).WithSync();
 				_ = await this.messageDialog.ShowAsync("Inicializar Controlador Simulado", "PortaFechada", EventLevel.Error).WithSync();
-				this.boolFuncionado = true;
+				this.inicializado = true;
 				this.TRCConecta = true;
 				this.PortaSerialInitialized.Invoke(this, EventArgs.Empty);
 			}
@@ -77,7 +77,7 @@ public class ComunicacaoPortaSerial
 			{
 				this.disposableContainer.Add(
 				this.Bus.RegisterEventHandler<StatusSensorDigitalDePosicaoAlterado>(
-				new TransientEventMessageHandler<StatusSensorDigitalDePosicaoAlterado>(this.TaskStatusMotorEletricoAlterado)));
+				new TransientEventMessageHandler<StatusSensorDigitalDePosicaoAlterado>(this.TaskStatusSensorDigitalDePosicaoAlterado)));
 				this.disposableContainer.Add(
 				this.Bus.RegisterEventHandler<StatusMarcadorDePosicaoAlterado>(
 				new TransientEventMessageHandler<StatusMarcadorDePosicaoAlterado>(this.TaskStatusMarcadorDePosicaoAlterado)));
@@ -89,7 +89,7 @@ public class ComunicacaoPortaSerial
 		catch (Exception)
 		{
 			_ = await this.messageDialog.ShowAsync("Inicializar Controlador Simulado", "PortaFechada", EventLevel.Error).WithSync();
-			this.boolFuncionado = true;
+			this.inicializado = true;
 			this.TRCConecta = true;
 			this.PortaSerialInitialized.Invoke(this, EventArgs.Empty);
 		}
@@ -120,35 +120,35 @@ public class ComunicacaoPortaSerial
 
 	private async Task TaskObterContinuo()
 	{
-		Boolean testeaaa = true;
+		Boolean procurando = true;
 		ObterTodasTrcControle obter = new ObterTodasTrcControle(this.IdentidadeDispositivo);
 		Int32 time = DateTime.Now.Second;
 		Int32 timeInic = DateTime.Now.Second;
-		while (testeaaa)
+		while (procurando)
 		{
 			timeInic = DateTime.Now.Second;
 			if ((timeInic - time) > 5)
 			{
 				time = timeInic;
-				var aaa = await this.Bus.Send(obter).WithSync();
-				if (aaa.TryGetValue(out TrcControle[] trcControles, out AvisosTrcControle _))
+				var consulta = await this.Bus.Send(obter).WithSync();
+				if (consulta.TryGetValue(out TrcControle[] trcControles, out AvisosTrcControle _))
 					if (trcControles.Length != 0)
 					{
 						this.TrcControle = trcControles.FirstOrDefault();
-						testeaaa = false;
+						procurando = false;
 					}
 			}
 		}
 	}
 
-	private Task TaskStatusMotorEletricoAlterado(StatusSensorDigitalDePosicaoAlterado notification, System.Threading.CancellationToken cancellationToken) => this.PortaSerialInitializedInvoke();
+	private Task TaskStatusSensorDigitalDePosicaoAlterado(StatusSensorDigitalDePosicaoAlterado notification, System.Threading.CancellationToken cancellationToken) => this.PortaSerialInitializedInvoke();
 	private Task TaskStatusMarcadorDePosicaoAlterado(StatusMarcadorDePosicaoAlterado notification, System.Threading.CancellationToken cancellationtoken) => this.PortaSerialInitializedInvoke();
 
 	private Task PortaSerialInitializedInvoke()
 	{
-		if (!this.boolFuncionado)
+		if (!this.inicializado)
 		{
-			this.boolFuncionado = true;
+			this.inicializado = true;
 			this.TRCConecta = true;
 			this.PortaSerialInitialized.Invoke(this, EventArgs.Empty);
 			this.disposableContainer.Dispose();

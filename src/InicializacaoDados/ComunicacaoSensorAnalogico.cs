@@ -28,7 +28,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao
 
             private DisposableContainer disposableContainer;
 
-            private bool boolFuncionado;
+            private bool inicializado;
 
             public Bus Bus { get; set; }
 
@@ -109,9 +109,9 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao
 
             public async Task BuscarAnalogicas()
             {
-                var ret = await Bus.Send(new ObterTodosComponentesConectados(IdentidadeDispositivo, FabricaIdentidadeTipoComponente.EntradaAnalogica));
+                var consulta = await Bus.Send(new ObterTodosComponentesConectados(IdentidadeDispositivo, FabricaIdentidadeTipoComponente.EntradaAnalogica));
 
-                if (ret.TryGetValue(out Maquina.Mensagens.ModuloEmbarcado.Componentes.Dados.Componente[]? componentes, out var aviso))
+                if (consulta.TryGetValue(out Maquina.Mensagens.ModuloEmbarcado.Componentes.Dados.Componente[]? componentes, out var aviso))
                 {
                     SensoresAnalogicos.Clear();
                     SensoresAnalogicos.AddRange(componentes.Select(x => x.Identidade));
@@ -239,9 +239,9 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao
                 StatusEntradaAnalogicaAlterado notification,
                 CancellationToken cancellationToken)
             {
-                if (!boolFuncionado)
+                if (!inicializado)
                 {
-                    boolFuncionado = true;
+                    inicializado = true;
 
                     await BuscarAnalogicas();
 

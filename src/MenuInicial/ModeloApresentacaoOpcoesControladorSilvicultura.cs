@@ -35,13 +35,13 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicul
             Bus bus,
             MessageDialog messageDialog,
             NavigationController navigationController,
-            SynchronizationContext synchronizatonContext,
+            SynchronizationContext synchronizationContext,
             Factory<PresenterBase<ModeloApresentacaoSilviculturaSensorDeMuda, SessaoDoDispositivo, Void>> fabrica0,
             Factory<PresenterBase<ModeloApresentacaoSilviculturaSensorDeMuda, SessaoDoDispositivo, Void>> fabrica1,
             Factory<PresenterBase<ModeloApresentacaoSilviculturaSensorDeMudaSimulado, SessaoDoDispositivo, Void>> fabrica2,
             Factory<PresenterBase<ModeloApresentacaoSilviculturaMarcadorDeCovas, SessaoDoDispositivo, Void>> fabrica3,
             Factory<PresenterBase<ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas, SessaoDoDispositivo, Void>> fabrica4
-        ) : base(bus, messageDialog, navigationController, synchronizatonContext, fabrica0, fabrica1, fabrica2, fabrica3, fabrica4)
+        ) : base(bus, messageDialog, navigationController, synchronizationContext, fabrica0, fabrica1, fabrica2, fabrica3, fabrica4)
         {
 
             BtnVoltar = new SynchronizedCommand(

@@ -34,7 +34,7 @@ public class ModeloApresentacaoTelaInicialSilvicultura : PresentationModelBase<V
     private readonly Factory<PresenterBase<Apresentacao.ModeloApresentacao.GerenciarAplicativo.ModeloApresentacaoSelecaoConfiguracao, Apresentacao.ModeloApresentacao.GerenciarAplicativo.TipoAplicativo, Void>> fabricaApresentacaoTelaSelecaoConfiguracao;
 
     private IdentidadeSessaoDoDispositivo? identidadeSessaoDoDispositivo;
-    private IdentidadeTipoControlador? identidadTipoControlador;
+    private IdentidadeTipoControlador? identidadeTipoControlador;
     private IdentidadeTrabalho? idTrabalho;
 
     public ModeloApresentacaoTelaInicialSilvicultura(Bus bus, NavigationController navigationController,
@@ -196,7 +196,7 @@ public class ModeloApresentacaoTelaInicialSilvicultura : PresentationModelBase<V
 	protected override async Task OnRunStarting(Void input)
 	{
         var consulta = await bus.Send(new ObterSessaoDoDispositivo()).WithSync();
-        if (consulta.TryGetValue(out var sessaoDoDispositivo, out var sdix) && sdix == AvisosSessaoDoDispositivo.Ok)
+        if (consulta.TryGetValue(out var sessaoDoDispositivo, out var avisoSessao) && avisoSessao == AvisosSessaoDoDispositivo.Ok)
         {
             identidadeSessaoDoDispositivo = sessaoDoDispositivo.Identidade;
         }
@@ -231,25 +231,25 @@ public class ModeloApresentacaoTelaInicialSilvicultura : PresentationModelBase<V
 				{
 					NomeDoAplicativo = "Sensor De Muda";
 					IsAplicativoEnabled = true;
-					identidadTipoControlador = new IdentidadeTipoControlador(FabricaIdentidadeTipoAplicacao.Silvicultura, 3);
+					identidadeTipoControlador = new IdentidadeTipoControlador(FabricaIdentidadeTipoAplicacao.Silvicultura, 3);
 				}
 				else if (dispositivoAplicativo.ConfiguracaoPadrao.Valor == 2)
 				{
 					NomeDoAplicativo = "Subsolagem";
 					IsAplicativoEnabled = true;
-					identidadTipoControlador = new IdentidadeTipoControlador(FabricaIdentidadeTipoAplicacao.Silvicultura, 2);
+					identidadeTipoControlador = new IdentidadeTipoControlador(FabricaIdentidadeTipoAplicacao.Silvicultura, 2);
 				}
 				else if (dispositivoAplicativo.ConfiguracaoPadrao.Valor == 3)
 				{
 					NomeDoAplicativo = "Marcador de Covas";
 					IsAplicativoEnabled = true;
-					identidadTipoControlador = new IdentidadeTipoControlador(FabricaIdentidadeTipoAplicacao.Silvicultura, 1);
+					identidadeTipoControlador = new IdentidadeTipoControlador(FabricaIdentidadeTipoAplicacao.Silvicultura, 1);
 				}
 				else if (dispositivoAplicativo.ConfiguracaoPadrao.Valor == 4)
 				{
 					NomeDoAplicativo = "Irrigação Bloco de Válvulas";
 					IsAplicativoEnabled = true;
-					identidadTipoControlador = new IdentidadeTipoControlador(FabricaIdentidadeTipoAplicacao.Silvicultura, 4);
+					identidadeTipoControlador = new IdentidadeTipoControlador(FabricaIdentidadeTipoAplicacao.Silvicultura, 4);
 				}
 				else
 				{
@@ -268,21 +268,21 @@ public class ModeloApresentacaoTelaInicialSilvicultura : PresentationModelBase<V
 		}
 		var retornoSessaoIniciada = await bus.Send(new ObterSessaoDoDispositivo(identidadeSessaoDoDispositivo.IdentidadeDispositivo, identidadeSessaoDoDispositivo)).WithSync();
 
-        if (retornoSessaoIniciada.TryGetValue(out var sessaoDoDispositivo, out var sdix) && sdix == AvisosSessaoDoDispositivo.Ok)
+        if (retornoSessaoIniciada.TryGetValue(out var sessaoDoDispositivo, out var avisoSessao) && avisoSessao == AvisosSessaoDoDispositivo.Ok)
 		{
 			if (sessaoDoDispositivo.Comando.IdentidadeOperador != null)
 			{
 				var consultaOperador = await bus.Send(new ObterOperador(identidadeSessaoDoDispositivo.IdentidadeDispositivo, sessaoDoDispositivo.Comando.IdentidadeOperador)).WithSync();
 
-                if (consultaOperador.TryGetValue(out var operador, out var oix) && oix == AvisosOperador.Ok)
+                if (consultaOperador.TryGetValue(out var operador, out var avisoOperador) && avisoOperador == AvisosOperador.Ok)
                 {
                     NomeOperador = operador.Nome;
                 }
             }
 			if (sessaoDoDispositivo.Comando.IdentidadeVeiculo != null)
 			{
-				var consultaSilvicultura = await bus.Send(new ObterVeiculo(identidadeSessaoDoDispositivo.IdentidadeDispositivo, sessaoDoDispositivo.Comando.IdentidadeVeiculo)).WithSync();
-                if (consultaSilvicultura.TryGetValue(out var veiculo, out var vix) && vix == AvisosVeiculo.Ok)
+				var consultaVeiculo = await bus.Send(new ObterVeiculo(identidadeSessaoDoDispositivo.IdentidadeDispositivo, sessaoDoDispositivo.Comando.IdentidadeVeiculo)).WithSync();
+                if (consultaVeiculo.TryGetValue(out var veiculo, out var avisoVeiculo) && avisoVeiculo == AvisosVeiculo.Ok)
                 {
                     NomeSilvicultura = veiculo.Nome;
                 }
@@ -302,7 +302,7 @@ public class ModeloApresentacaoTelaInicialSilvicultura : PresentationModelBase<V
 		}
 		var retornoSessaoIniciada = await bus.Send(new ObterSessaoDoDispositivo(identidadeSessaoDoDispositivo.IdentidadeDispositivo, identidadeSessaoDoDispositivo)).WithSync();
 
-        if (retornoSessaoIniciada.TryGetValue(out var sessaoDoDispositivo, out var sdix) && sdix == AvisosSessaoDoDispositivo.Ok)
+        if (retornoSessaoIniciada.TryGetValue(out var sessaoDoDispositivo, out var avisoSessao) && avisoSessao == AvisosSessaoDoDispositivo.Ok)
 		{
 			sessaoDoDispositivo.Comando.IdentidadeTrabalho = idTrabalho;
 			
@@ -326,9 +326,9 @@ public class ModeloApresentacaoTelaInicialSilvicultura : PresentationModelBase<V
 
 	async Task TaskBtnInstalar()
 	{
-		if (identidadTipoControlador != null)
+		if (identidadeTipoControlador != null)
 		{
-			await navigationController.PushAsync(fabricaApresentacaoTelaSelecaoInstalacaoSilvicultura.Create(), identidadTipoControlador).WithSync();
+			await navigationController.PushAsync(fabricaApresentacaoTelaSelecaoInstalacaoSilvicultura.Create(), identidadeTipoControlador).WithSync();
 		}
 	}
 

@@ -16,7 +16,7 @@ public class ModeloApresentacaoTelaSelecaoDadosTrabalhoSilvicultura
 	public ModeloApresentacaoTelaSelecaoDadosTrabalhoSilvicultura(NavigationController navigationController)
 	{
 		this.navigationController = navigationController;
-		this.identidadesTipoControlador = new IdentidadeTipoControlador();
+		this.identidadeTipoControlador = new IdentidadeTipoControlador();
 		this.identidadeTrabalho = new IdentidadeTrabalho();
 
 		this.ComandoVoltar = new SynchronizedCommand(this.Voltar);
@@ -24,7 +24,7 @@ public class ModeloApresentacaoTelaSelecaoDadosTrabalhoSilvicultura
 		this.BtnMapas = new SynchronizedCommand(this.FuncaoBtnMapas);
 		this.BtnIndicadores = new SynchronizedCommand(this.FuncaoBtnIndicadores);
 
-		this.identidadesTipoControlador = new IdentidadeTipoControlador();
+		this.identidadeTipoControlador = new IdentidadeTipoControlador();
 		this.identidadeTrabalho = new IdentidadeTrabalho();
 	}
 
@@ -86,14 +86,14 @@ public class ModeloApresentacaoTelaSelecaoDadosTrabalhoSilvicultura
 
 	#region Variáveis para comunicação com o comando do Use Case
 
-	private IdentidadeTipoControlador identidadesTipoControlador;
+	private IdentidadeTipoControlador identidadeTipoControlador;
 	private IdentidadeTrabalho identidadeTrabalho;
 
 	#endregion
 
 	protected override Task OnRunStarting(Tuple<IdentidadeTipoControlador, IdentidadeTrabalho> input)
 	{
-		this.identidadesTipoControlador = input.Item1;
+		this.identidadeTipoControlador = input.Item1;
 		this.identidadeTrabalho = input.Item2;
 		return Task.CompletedTask;
 	}

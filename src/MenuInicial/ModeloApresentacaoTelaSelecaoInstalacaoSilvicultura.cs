@@ -26,7 +26,7 @@ public class ModeloApresentacaoTelaSelecaoInstalacaoSilvicultura
 		this.fabricaApresentacaoTelaSelecaoDadosTrabalho = fabricaApresentacaoTelaSelecaoDadosTrabalho;
 		this.fabricaApresentacaoGerenciamentoTrabalho = fabricaApresentacaoGerenciamentoTrabalho;
 
-		this.identidadesTipoControlador = new IdentidadeTipoControlador();
+		this.identidadeTipoControlador = new IdentidadeTipoControlador();
 		this.ComandoVoltar = new SynchronizedCommand(this.Voltar);
 		this.BtnConfiguracao = new SynchronizedCommand(this.FuncaoBtnConfiguracao);
 		this.BtnDadosTrabalho = new SynchronizedCommand(this.FuncaoBtnDadosTrabalho);
@@ -34,7 +34,7 @@ public class ModeloApresentacaoTelaSelecaoInstalacaoSilvicultura
 		this.fabricaApresentacaoTelaSelecaoDadosTrabalho = fabricaApresentacaoTelaSelecaoDadosTrabalho;
 		this.fabricaApresentacaoGerenciamentoTrabalho = fabricaApresentacaoGerenciamentoTrabalho;
 
-		this.identidadesTipoControlador = new IdentidadeTipoControlador();
+		this.identidadeTipoControlador = new IdentidadeTipoControlador();
 	}
 
 	#region Comandos da Apresentação
@@ -82,7 +82,7 @@ public class ModeloApresentacaoTelaSelecaoInstalacaoSilvicultura
 
 	#region Variáveis para comunicação com o comando do Use Case
 
-	private IdentidadeTipoControlador identidadesTipoControlador;
+	private IdentidadeTipoControlador identidadeTipoControlador;
 	private IdentidadeTrabalho identidadeTrabalho;
 
 	#endregion
@@ -91,7 +91,7 @@ public class ModeloApresentacaoTelaSelecaoInstalacaoSilvicultura
 
 	protected override Task OnRunStarting(IdentidadeTipoControlador input)
 	{
-		this.identidadesTipoControlador = input;
+		this.identidadeTipoControlador = input;
 		return Task.CompletedTask;
 	}
 
@@ -114,6 +114,6 @@ public class ModeloApresentacaoTelaSelecaoInstalacaoSilvicultura
 	{
 		this.identidadeTrabalho = await this.navigationController.PushAsync(this.fabricaApresentacaoGerenciamentoTrabalho.Create(), this.identidadeTrabalho).WithSync();
 		if (this.identidadeTrabalho is not null)
-			_ = await this.navigationController.PushAsync(this.fabricaApresentacaoTelaSelecaoDadosTrabalho.Create(), new Tuple<IdentidadeTipoControlador, IdentidadeTrabalho>(this.identidadesTipoControlador, this.identidadeTrabalho)).WithSync();
+			_ = await this.navigationController.PushAsync(this.fabricaApresentacaoTelaSelecaoDadosTrabalho.Create(), new Tuple<IdentidadeTipoControlador, IdentidadeTrabalho>(this.identidadeTipoControlador, this.identidadeTrabalho)).WithSync();
 	}
 }

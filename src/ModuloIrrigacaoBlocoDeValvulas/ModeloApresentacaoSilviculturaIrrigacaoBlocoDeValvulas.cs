@@ -136,26 +136,26 @@ public class ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas : ModeloApre
 
         var ident = FabricaIdentidadeComponente.IdetidadeComponente(identidade);
         
-        foreach (var dispositivoControlandoSecoe in DispositivoControlando.Secoes)
+        foreach (var secao in DispositivoControlando.Secoes)
         {
-            dispositivoControlandoSecoe.ComponenteTeorico0.IdentidadeComponente =
+            secao.ComponenteTeorico0.IdentidadeComponente =
                 ident;
         }
         
-        FabricaIdentidadeComponente.SaidaTransistorSimulada identidade2 = FabricaIdentidadeComponente.SaidaTransistorSimulada.SaidaTransistor1;
+        FabricaIdentidadeComponente.SaidaTransistorSimulada saidaTransistor = FabricaIdentidadeComponente.SaidaTransistorSimulada.SaidaTransistor1;
 
-        var avisoSimulador2 = await Bus.Send(new AlterarSaidaTransistorManual(ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Identidade.IdentidadeDispositivo,
+        var avisoSaidaTransistor = await Bus.Send(new AlterarSaidaTransistorManual(ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Identidade.IdentidadeDispositivo,
             true,
-            identidade2,
+            saidaTransistor,
             new StatusSaidaTransistor())).NoSync();
 
-        if (avisoSimulador2 != AvisosComponenteSimulado.Nenhum)
+        if (avisoSaidaTransistor != AvisosComponenteSimulado.Nenhum)
         {
-            await MessageDialog.ShowAsync(avisoSimulador2.ToString(), "Erro ao Alterar Componente Simulado", EventLevel.Error).WithSync();
+            await MessageDialog.ShowAsync(avisoSaidaTransistor.ToString(), "Erro ao Alterar Componente Simulado", EventLevel.Error).WithSync();
             return;
         }
 
-        DispositivoControlando.ComponenteTeorico1.IdentidadeComponente = FabricaIdentidadeComponente.IdetidadeComponente(identidade2);
+        DispositivoControlando.ComponenteTeorico1.IdentidadeComponente = FabricaIdentidadeComponente.IdetidadeComponente(saidaTransistor);
 
         var avisosDispositivoControlando = await RepositorioDispositivoControlandoSilvicultura.Alterar(Bus,
                 ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Identidade.IdentidadeDispositivo,

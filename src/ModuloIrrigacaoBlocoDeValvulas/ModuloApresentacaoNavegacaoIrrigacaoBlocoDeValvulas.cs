@@ -165,10 +165,10 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
     public async Task SavingShape()
     {
         if (ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador == null || ShapeMap == null) return;
-        var listOfPolygons = ShapeMap.ToInformacaoShapePonto();
+        var pontos = ShapeMap.ToInformacaoShapePonto();
         var consulta = new ObterInformacaoSerializada<InformacaoShapePonto>(
             ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.Identidade.IdentidadeDispositivo,
-            listOfPolygons);
+            pontos);
         var resultado = await Bus.Send(consulta);
         if (resultado.TryGetValue(out var informacaoSerializada, out var aviso))
         {
@@ -197,10 +197,10 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
                         trabalhoPorAplicacao.ResumoAlarme,
                         trabalhoPorAplicacao.ResumoIndicador);
 
-            var aviso2 = await Bus.Send(new AlterarTrabalhoPorAplicacao(
+            var avisoAlterar = await Bus.Send(new AlterarTrabalhoPorAplicacao(
                 trabalhoPorAplicacao.Identidade.IdentidadeTrabalho.IdentidadeDispositivo, trabalhoPorAplicacao.CriarTrabalhoPorAplicacao()));
-            if (aviso2 != default)
-                await messageDialog.ShowAsync($"{aviso2}", "ERRO", EventLevel.Danger);
+            if (avisoAlterar != default)
+                await messageDialog.ShowAsync($"{avisoAlterar}", "ERRO", EventLevel.Danger);
         }
         else
         {

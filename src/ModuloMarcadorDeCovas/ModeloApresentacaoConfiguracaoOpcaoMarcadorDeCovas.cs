@@ -90,8 +90,8 @@ public partial class ModeloApresentacaoConfiguracaoOpcaoMarcadorDeCovas : Presen
             return;
         if (this.ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador is null)
             return;
-        var larguraDestaSecao = this.ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Secoes.Sum(x => x.Largura.Value);
-        this.LarguraDoTrabalho      = new Metre(larguraDestaSecao);
+        var larguraTotal = this.ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Secoes.Sum(x => x.Largura.Value);
+        this.LarguraDoTrabalho      = new Metre(larguraTotal);
         this.MetreGpsAteOSensorX    = this.ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Deslocamento.X;
         this.MetreGpsAteOSensorY    = this.ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Deslocamento.Y;
     }

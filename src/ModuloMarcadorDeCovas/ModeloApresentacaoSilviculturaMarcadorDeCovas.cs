@@ -40,7 +40,7 @@ public class ModeloApresentacaoSilviculturaMarcadorDeCovas
     private TipoSensorPosicao tipoSensor = TipoSensorPosicao.Aplicativo;
 
     [field: System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private DispositivoControlando<ParametroTipoAplicacaoSilvicultura> pu;
+    private DispositivoControlando<ParametroTipoAplicacaoSilvicultura> dispositivoControlando;
 
     public ModeloApresentacaoSilviculturaMarcadorDeCovas
         (
@@ -74,12 +74,12 @@ public class ModeloApresentacaoSilviculturaMarcadorDeCovas
 
     public DispositivoControlando<ParametroTipoAplicacaoSilvicultura> DispositivoControlando
     {
-        get => pu;
+        get => dispositivoControlando;
         set
         {
-            if (pu == value)
+            if (dispositivoControlando == value)
                 return;
-            pu = value;
+            dispositivoControlando = value;
             OnPropertyChanged();
         }
     }

@@ -145,21 +145,21 @@ public class ModuloApresentacaoNavegacaoMarcadorDeCovas : PresentationModelBase<
     private void OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada(object sender,
         NotifyCollectionChangedEventArgs e)
     {
-        if (e.NewItems is not { } NewItems)
+        if (e.NewItems is not { } novosItens)
             return;
         switch (e.Action)
         {
             case NotifyCollectionChangedAction.Add:
             case NotifyCollectionChangedAction.Replace:
-                foreach (DispositivoTrabalhandoPorAplicacao _ in NewItems)
+                foreach (DispositivoTrabalhandoPorAplicacao dispositivo in novosItens)
                 {
-                    _.ColecaoApontamentoAlarme.Legenda = legendaTelemetriaApontamentoAlarme;
-                    _.ColecaoTelemetriaPontual.Legenda = legendaTelemetriaPontual;
-                    _.ColecaoTelemetriaPontualResumida.Legenda = legendaTelemetriaPontual;
-                    _.ColecaoTelemetriaIntermitente.Legenda = legendaTelemetriaIntermitente;
-                    _.ColecaoTelemetriaIntermitenteResumida.Legenda = legendaTelemetriaIntermitente;
-                    _.ColecaoTelemetriaContinua.Legenda = legendaTelemetriaContinua;
-                    _.ColecaoTelemetriaContinuaResumida.Legenda = legendaTelemetriaContinuaResumida;
+                    dispositivo.ColecaoApontamentoAlarme.Legenda = legendaTelemetriaApontamentoAlarme;
+                    dispositivo.ColecaoTelemetriaPontual.Legenda = legendaTelemetriaPontual;
+                    dispositivo.ColecaoTelemetriaPontualResumida.Legenda = legendaTelemetriaPontual;
+                    dispositivo.ColecaoTelemetriaIntermitente.Legenda = legendaTelemetriaIntermitente;
+                    dispositivo.ColecaoTelemetriaIntermitenteResumida.Legenda = legendaTelemetriaIntermitente;
+                    dispositivo.ColecaoTelemetriaContinua.Legenda = legendaTelemetriaContinua;
+                    dispositivo.ColecaoTelemetriaContinuaResumida.Legenda = legendaTelemetriaContinuaResumida;
                 }
                 break;
             case NotifyCollectionChangedAction.Remove:

@@ -126,8 +126,8 @@ public class ModeloApresentacaoConfiguracaoIrrigacaoBlocoDeValvulas : Presentati
         if (ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Identidade == null ||
             ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador == null) return;
         bool houveSalvamentoControlador = false;
-        Metre oMetreXAnterior = ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Deslocamento.X;
-        Metre oMetreYAnterior = ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Deslocamento.Y;
+        Metre metreXAnterior = ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Deslocamento.X;
+        Metre metreYAnterior = ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Deslocamento.Y;
         if (!Equals(ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Parametros.LarguraDaSecao,
                 ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.ParametrosEditavel.LarguraDaSecao))
         {
@@ -149,20 +149,20 @@ public class ModeloApresentacaoConfiguracaoIrrigacaoBlocoDeValvulas : Presentati
             houveSalvamentoControlador = true;
         }
         ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.ComandoAlteraParametro.Execute(null);
-        if (oMetreXAnterior != MetreGpsAteOSensorX || oMetreYAnterior != MetreGpsAteOSensorY)
+        if (metreXAnterior != MetreGpsAteOSensorX || metreYAnterior != MetreGpsAteOSensorY)
         {
-            Result<DispositivoControlando<ParametroTipoAplicacaoSilvicultura>, AvisosDispositivoControlando> result2 = await RepositorioDispositivoControlandoSilvicultura.Obter(bus,
+            Result<DispositivoControlando<ParametroTipoAplicacaoSilvicultura>, AvisosDispositivoControlando> resultadoObter = await RepositorioDispositivoControlandoSilvicultura.Obter(bus,
                 ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Identidade.IdentidadeDispositivo,
                 ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Identidade.IdentidadeDispositivo,
                 (IdentidadeTipoControladorSilvicultura)ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.IdentidadeTipoControlador.Valor).NoSync();
-            if (result2.TryGetValue(out DispositivoControlando<ParametroTipoAplicacaoSilvicultura> dispositivoControlando, out AvisosDispositivoControlando avisosObter))
+            if (resultadoObter.TryGetValue(out DispositivoControlando<ParametroTipoAplicacaoSilvicultura> dispositivoControlando, out AvisosDispositivoControlando avisosObter))
             {
                 dispositivoControlando.Deslocamento = new PositionUtm2D(MetreGpsAteOSensorX, MetreGpsAteOSensorY);
-                AvisosDispositivoControlando avisos2 = await RepositorioDispositivoControlandoSilvicultura.Alterar(bus,
+                AvisosDispositivoControlando avisosAlterar = await RepositorioDispositivoControlandoSilvicultura.Alterar(bus,
                     ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Identidade.IdentidadeDispositivo, dispositivoControlando).NoSync();
-                if (avisos2 != default)
+                if (avisosAlterar != default)
                 {
-                    await messageDialog.ShowAsync(avisos2.ToString(), "Erro Trocando Deslocamento Fechando Aplicacao", EventLevel.Error).WithSync();
+                    await messageDialog.ShowAsync(avisosAlterar.ToString(), "Erro Trocando Deslocamento Fechando Aplicacao", EventLevel.Error).WithSync();
                     await Finish(Void.Value).WithSync();
                     Environment.Exit(0);
                 }

@@ -68,9 +68,9 @@ public class ModeloApresentacaoConfiguracaoMapaIrrigacaoBlocoDeValvulas
     public void SetMonitorDispositivos(MonitorDispositivos monitorDispositivos)
     {
         if (MonitorDispositivos is not null)
-            MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlteradaOnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
+            MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
         MonitorDispositivos = monitorDispositivos;
-        MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged += OnDispositivosTrabalhandoPorAplicacao_ColecaoAlteradaOnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
+        MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged += OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
     }
 
     protected override Task OnRunStarting(Void input)
@@ -83,7 +83,7 @@ public class ModeloApresentacaoConfiguracaoMapaIrrigacaoBlocoDeValvulas
         return Task.CompletedTask;
     }
 
-    private void OnDispositivosTrabalhandoPorAplicacao_ColecaoAlteradaOnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada(
+    private void OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada(
         object? sender,
         NotifyCollectionChangedEventArgs e
     )

@@ -279,14 +279,14 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioIrrigacaoBlocoDeValv
 
             if (calculado && TotalPecorrido > 0)
             {
-                var calc = (float)Math.Round(100 * tempoTrabalhando / TotalPecorrido, 2);
-                PocentagemTrabalhado = new Percent(calc > 100 ? 100 : calc);
+                var porcentagem = (float)Math.Round(100 * tempoTrabalhando / TotalPecorrido, 2);
+                PocentagemTrabalhado = new Percent(porcentagem > 100 ? 100 : porcentagem);
 
-                calc = (float)Math.Round(100 * tempoParado / TotalPecorrido, 2);
-                PocentagemParado = new Percent(calc > 100 ? 100 : calc);
+                porcentagem = (float)Math.Round(100 * tempoParado / TotalPecorrido, 2);
+                PocentagemParado = new Percent(porcentagem > 100 ? 100 : porcentagem);
 
-                calc = (float)Math.Round(100 * tempoTranslado / TotalPecorrido, 2);
-                PocentagemTranslado = new Percent(calc > 100 ? 100 : calc);
+                porcentagem = (float)Math.Round(100 * tempoTranslado / TotalPecorrido, 2);
+                PocentagemTranslado = new Percent(porcentagem > 100 ? 100 : porcentagem);
             }
         }
     }

@@ -277,8 +277,8 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioMarcadorDeCovas : Pr
             return;
         }
 
-        var controlador = MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao[0];
-        var apontamentosAlarme = controlador.ColecaoApontamentoAlarmeResumido.Alarmes;
+        var dispositivo = MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao[0];
+        var apontamentosAlarme = dispositivo.ColecaoApontamentoAlarmeResumido.Alarmes;
 
         if (apontamentosAlarme.Count == 0)
         {
@@ -307,8 +307,8 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioMarcadorDeCovas : Pr
             return;
         }
 
-        var controlador = MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao[0];
-        var apontamentosAlarme = controlador.ColecaoApontamentoAlarme.Alarmes;
+        var dispositivo = MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao[0];
+        var apontamentosAlarme = dispositivo.ColecaoApontamentoAlarme.Alarmes;
 
         if (apontamentosAlarme.Count == 0)
         {

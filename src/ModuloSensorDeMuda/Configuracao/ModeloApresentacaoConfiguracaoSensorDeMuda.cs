@@ -43,8 +43,8 @@ public class ModeloApresentacaoConfiguracaoSensorDeMuda : PresentationModelBase<
 			SynchronizationBehavior.AutomaticMethodBoolean,
 			true);
 		ModeloAplicacaoControladorSilviculturaSensorDeMuda = modeloAplicacaoControladorSilviculturaSensorDeMuda;
-		ModeloAplicacaoControladorSilviculturaSensorDeMuda.PropertyChanged += OnModeloApresentacaoControladorPropiedadeTrocada;
-		OnModeloApresentacaoControladorPropiedadeTrocada(this, new PropertyChangedEventArgs(nameof(ModeloAplicacaoControladorSilviculturaSensorDeMuda.Controlador)));
+		ModeloAplicacaoControladorSilviculturaSensorDeMuda.PropertyChanged += OnModeloApresentacaoControladorPropriedadeTrocada;
+		OnModeloApresentacaoControladorPropriedadeTrocada(this, new PropertyChangedEventArgs(nameof(ModeloAplicacaoControladorSilviculturaSensorDeMuda.Controlador)));
 		ComandoSalvar = new SynchronizedCommand(
 			FuncaoSalvar,
 			SynchronizationBehavior.AutomaticMethodBoolean,
@@ -130,7 +130,7 @@ public class ModeloApresentacaoConfiguracaoSensorDeMuda : PresentationModelBase<
 		await NavigationController.PopAsync(this).WithSync();
 	}
 
-	private void OnModeloApresentacaoControladorPropiedadeTrocada(object? sender, PropertyChangedEventArgs e)
+	private void OnModeloApresentacaoControladorPropriedadeTrocada(object? sender, PropertyChangedEventArgs e)
 	{
 		if (e.PropertyName != nameof(ModeloAplicacaoControladorSilviculturaSensorDeMuda.Controlador))
 			return;
@@ -173,7 +173,7 @@ public class ModeloApresentacaoConfiguracaoSensorDeMuda : PresentationModelBase<
 				(IdentidadeTipoControladorSilvicultura)ModeloAplicacaoControladorSilviculturaSensorDeMuda.IdentidadeTipoControlador.Valor,
 				larguras)
 				.NoSync();
-			if (result.TryGetValue(out var dispostivoSecao, out var avisos)) {}
+			if (result.TryGetValue(out var dispositivoSecao, out var avisos)) {}
 			else
 			{
 				await messageDialog.ShowAsync(avisos.ToString()!, "Erro Trocando Secoes Fechando Aplicacao").WithSync();
@@ -191,7 +191,7 @@ public class ModeloApresentacaoConfiguracaoSensorDeMuda : PresentationModelBase<
 				ModeloAplicacaoControladorSilviculturaSensorDeMuda.Identidade.IdentidadeDispositivo,
 				(IdentidadeTipoControladorSilvicultura)ModeloAplicacaoControladorSilviculturaSensorDeMuda.IdentidadeTipoControlador.Valor)
 				.NoSync();
-			if (resultDispositivoControlando.TryGetValue(out var dispositivoControlando, out var avisosDispostivoControlando))
+			if (resultDispositivoControlando.TryGetValue(out var dispositivoControlando, out var avisosDispositivoControlando))
 			{
 				dispositivoControlando.Deslocamento = new(MetreGpsAteOSensorX, MetreGpsAteOSensorY);
 
@@ -210,7 +210,7 @@ public class ModeloApresentacaoConfiguracaoSensorDeMuda : PresentationModelBase<
 					reinicializarSecoes = true;
 			}
 			else
-				await messageDialog.ShowAsync(avisosDispostivoControlando.ToString()!, "Erro Trocando Deslocamento").WithSync();
+				await messageDialog.ShowAsync(avisosDispositivoControlando.ToString()!, "Erro Trocando Deslocamento").WithSync();
 		}
 
 		if (reinicializarSecoes)

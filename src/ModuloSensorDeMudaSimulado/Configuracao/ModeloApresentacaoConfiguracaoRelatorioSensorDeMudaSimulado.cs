@@ -292,14 +292,14 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioSensorDeMudaSimulado
 
         if (!somaPecorrida || !(TotalPecorrido > 0)) return;
 
-        float percente = (float)Math.Round(100f * tempoTrabalhando / TotalPecorrido, 2);
-        PocentagemTrabalhado = new Percent(percente > 100f ? 100f : percente);
+        float porcentagem = (float)Math.Round(100f * tempoTrabalhando / TotalPecorrido, 2);
+        PocentagemTrabalhado = new Percent(porcentagem > 100f ? 100f : porcentagem);
 
-        percente = (float)Math.Round(100f * tempoParado / TotalPecorrido, 2);
-        PocentagemParado = new Percent(percente > 100f ? 100f : percente);
+        porcentagem = (float)Math.Round(100f * tempoParado / TotalPecorrido, 2);
+        PocentagemParado = new Percent(porcentagem > 100f ? 100f : porcentagem);
 
-        percente = (float)Math.Round(100f * tempoTranslado / TotalPecorrido, 2);
-        PocentagemTranslado = new Percent(percente > 100f ? 100f : percente);
+        porcentagem = (float)Math.Round(100f * tempoTranslado / TotalPecorrido, 2);
+        PocentagemTranslado = new Percent(porcentagem > 100f ? 100f : porcentagem);
     }
 
     #endregion Private Methods

@@ -169,11 +169,11 @@ public class ModeloApresentacaoConfiguracaoSensorDeMudaSimulado : PresentationMo
                 .Obter(bus, ModeloAplicacaoControladorSilviculturaSensorDeMuda.Identidade.IdentidadeDispositivo, ModeloAplicacaoControladorSilviculturaSensorDeMuda.Identidade.IdentidadeDispositivo,
                     (IdentidadeTipoControladorSilvicultura)ModeloAplicacaoControladorSilviculturaSensorDeMuda
                         .IdentidadeTipoControlador.Valor).NoSync();
-            if (resultadoObterAntesAlterar.TryGetValue(out var valor, out var exception))
+            if (resultadoObterAntesAlterar.TryGetValue(out var dispositivoControlando, out var avisosObter))
             {
-                valor.Deslocamento = new(MetreGpsAteOSensorX, MetreGpsAteOSensorY);
+                dispositivoControlando.Deslocamento = new(MetreGpsAteOSensorX, MetreGpsAteOSensorY);
                 var resultadoAlterar = await RepositorioDispositivoControlandoSilvicultura
-                    .Alterar(bus, ModeloAplicacaoControladorSilviculturaSensorDeMuda.Identidade.IdentidadeDispositivo, valor).NoSync();
+                    .Alterar(bus, ModeloAplicacaoControladorSilviculturaSensorDeMuda.Identidade.IdentidadeDispositivo, dispositivoControlando).NoSync();
                 if (resultadoAlterar != default)
                 {
                     await messageDialog
@@ -186,7 +186,7 @@ public class ModeloApresentacaoConfiguracaoSensorDeMudaSimulado : PresentationMo
             }
             else
             {
-                await messageDialog.ShowAsync(exception.ToString(), "Erro Trocando Deslocamento", EventLevel.Error).WithSync();
+                await messageDialog.ShowAsync(avisosObter.ToString(), "Erro Trocando Deslocamento", EventLevel.Error).WithSync();
             }
         }
 
