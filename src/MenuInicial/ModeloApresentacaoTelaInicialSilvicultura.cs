@@ -9,6 +9,7 @@ using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Dispositi
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSilvicultura.Aplicativos;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSilvicultura.DispositivoAplicativos;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao;
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.TiposControlador;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Operadores;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Operadores.Dados;
@@ -231,25 +232,25 @@ public class ModeloApresentacaoTelaInicialSilvicultura : PresentationModelBase<V
 				{
 					NomeDoAplicativo = "Sensor De Muda";
 					IsAplicativoEnabled = true;
-					identidadeTipoControlador = new IdentidadeTipoControlador(FabricaIdentidadeTipoAplicacao.Silvicultura, 3);
+					identidadeTipoControlador = new IdentidadeTipoControlador(FabricaIdentidadeTipoAplicacao.Silvicultura, (int)IdentidadeTipoControladorSilvicultura.SensorDeMuda);
 				}
 				else if (dispositivoAplicativo.ConfiguracaoPadrao.Valor == 2)
 				{
 					NomeDoAplicativo = "Subsolagem";
 					IsAplicativoEnabled = true;
-					identidadeTipoControlador = new IdentidadeTipoControlador(FabricaIdentidadeTipoAplicacao.Silvicultura, 2);
+					identidadeTipoControlador = new IdentidadeTipoControlador(FabricaIdentidadeTipoAplicacao.Silvicultura, (int)IdentidadeTipoControladorSilvicultura.Subsolagem);
 				}
 				else if (dispositivoAplicativo.ConfiguracaoPadrao.Valor == 3)
 				{
 					NomeDoAplicativo = "Marcador de Covas";
 					IsAplicativoEnabled = true;
-					identidadeTipoControlador = new IdentidadeTipoControlador(FabricaIdentidadeTipoAplicacao.Silvicultura, 1);
+					identidadeTipoControlador = new IdentidadeTipoControlador(FabricaIdentidadeTipoAplicacao.Silvicultura, (int)IdentidadeTipoControladorSilvicultura.Marcador);
 				}
 				else if (dispositivoAplicativo.ConfiguracaoPadrao.Valor == 4)
 				{
 					NomeDoAplicativo = "Irrigação Bloco de Válvulas";
 					IsAplicativoEnabled = true;
-					identidadeTipoControlador = new IdentidadeTipoControlador(FabricaIdentidadeTipoAplicacao.Silvicultura, 4);
+					identidadeTipoControlador = new IdentidadeTipoControlador(FabricaIdentidadeTipoAplicacao.Silvicultura, (int)IdentidadeTipoControladorSilvicultura.IrrigacaoBlocoDeValvulas);
 				}
 				else
 				{
