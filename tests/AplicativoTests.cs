@@ -1,4 +1,4 @@
-// Issue 4: a tela do aplicativo abre o módulo da configuração padrão; o módulo inicia e finaliza o seu controlador.
+// A tela do aplicativo abre o módulo da configuração padrão; o módulo inicia e finaliza o seu controlador.
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Aplicativos;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSilvicultura.DispositivoAplicativos;

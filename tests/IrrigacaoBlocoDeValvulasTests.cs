@@ -1,4 +1,4 @@
-// Issue 9: módulo Irrigação Bloco de Válvulas (configuração 4), pela composição do início.
+// Módulo Irrigação Bloco de Válvulas (configuração 4), pela composição do início.
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.DispositivosControlando;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.TiposControlador;
@@ -209,7 +209,7 @@ public class IrrigacaoBlocoDeValvulasTests
         await a.Topo<ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas>();
     }
 
-    // Issue 22: sem o registro do controlador para ler, o deslocamento novo não é gravado e o operador é avisado.
+    // Sem o registro do controlador para ler, o deslocamento novo não é gravado e o operador é avisado.
     [Fact]
     public async Task Configuracao_SalvarDeslocamentoSemORegistro_Avisa()
     {
@@ -225,7 +225,7 @@ public class IrrigacaoBlocoDeValvulasTests
         await Ambiente.Esperar(() => a.Dialogos.ToString().Contains("[Erro Trocando Deslocamento] DispositivoControlandoInexistente"));
     }
 
-    // Issue 22: a aba mostrada de novo não liga um segundo tratador a cada seção.
+    // A aba mostrada de novo não liga um segundo tratador a cada seção.
     [Fact]
     public async Task Navegacao_SetMonitorDispositivosDeNovo_UmaTrocaPorMudancaDaSecao()
     {

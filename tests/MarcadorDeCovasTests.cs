@@ -1,4 +1,4 @@
-// Issue 8: as telas do módulo Marcador de Covas (configuração 3), pela composição do início.
+// As telas do módulo Marcador de Covas (configuração 3), pela composição do início.
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.MenuInicial;

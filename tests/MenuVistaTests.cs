@@ -1,4 +1,4 @@
-// Issues 19, 21 e 22: ocultar o menu antes dos 5 s encerra a espera em segundo plano de cada navegação.
+// Ocultar o menu antes dos 5 s encerra a espera em segundo plano de cada navegação.
 // Mede o tempo de CPU do processo: roda sozinho, depois dos outros testes.
 using System.Diagnostics;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.ModuloIrrigacaoBlocoDeValvulas;

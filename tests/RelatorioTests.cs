@@ -1,4 +1,4 @@
-// Issue 10: as abas de relatório (indicadores e lista de alarmes), pela composição do início.
+// As abas de relatório (indicadores e lista de alarmes), pela composição do início.
 using System.Globalization;
 using Solribex.Dominio.Mensagens.ModuloValores;
 using Solribex.Framework.Aplicacao.Messaging;

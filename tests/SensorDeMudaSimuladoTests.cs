@@ -1,4 +1,4 @@
-// Issue 7: o módulo Sensor de Muda Simulado (configuração padrão 2) — InitializeSensorPosicao, navegação, configuração, opções, mapa e operação.
+// O módulo Sensor de Muda Simulado (configuração padrão 2) — InitializeSensorPosicao, navegação, configuração, opções, mapa e operação.
 // O ocultar sozinho de ExibirMenuVista está em SensorDeMudaTests (um só teste longo para as duas navegações).
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.DispositivosControlando;

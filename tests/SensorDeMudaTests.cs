@@ -1,4 +1,4 @@
-// Issue 6: o módulo Sensor de Muda (configuração 1); auxiliares comuns aqui e em SensorDeMudaSimuladoTests.
+// O módulo Sensor de Muda (configuração 1); auxiliares comuns aqui e em SensorDeMudaSimuladoTests.
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.TiposControlador;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;

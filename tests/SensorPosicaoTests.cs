@@ -1,4 +1,4 @@
-// Issue 5: seleção do tipo de sensor de posição e as comunicações com a eletrônica (analógica e serial).
+// Seleção do tipo de sensor de posição e as comunicações com a eletrônica (analógica e serial).
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSilvicultura.Aplicativos;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Silvicultura.InicializacaoDados;
@@ -132,7 +132,7 @@ public class SensorPosicaoTests
     }
 
 
-    // Issues 19 e 21: um registro do aplicativo sem tipo de antena gravado segue com o tipo padrão do módulo.
+    // Um registro do aplicativo sem tipo de antena gravado segue com o tipo padrão do módulo.
     [Theory]
     [InlineData(1, TipoSensorPosicao.Digital)]
     [InlineData(2, TipoSensorPosicao.AntenaGPS)]

@@ -1,4 +1,4 @@
-// Issue 3: os trabalhos da tela inicial e das telas de instalação e de dados do trabalho, pela composição do início.
+// Os trabalhos da tela inicial e das telas de instalação e de dados do trabalho, pela composição do início.
 using Solribex.Maquina.Apresentacao.ModeloApresentacao.GerenciarAplicativo;
 using Solribex.Maquina.Apresentacao.ModeloApresentacao.GerenciarTrabalho;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos;
@@ -79,7 +79,7 @@ public class TelaInicialTests
         Assert.Equal(trabalho, aplicativo.SessaoDoDispositivo.Comando.IdentidadeTrabalho);
     }
 
-    // Issue 20: dois toques seguidos no botão abrem a tela de trabalhos uma vez só.
+    // Dois toques seguidos no botão abrem a tela de trabalhos uma vez só.
     [Fact]
     public async Task BtnNavegacao_DoisToquesSeguidos_EmpilhamUmaSoTela()
     {
